@@ -25,7 +25,7 @@ public class ParticleSystemStencilDriver:ParticleSystemDriver
             return false;
         }
         if (!material.HasProperty(StencilParameter.StencilID_Name)
-            || !material.HasProperty(StencilParameter.StencilID_Name)
+            || !material.HasProperty(StencilParameter.CompareFunction_Name)
             || !material.HasProperty(StencilParameter.StencilOp_Name)) {
             return false;
         }

@@ -37,7 +37,7 @@ public class UIAssistant : MonoBehaviour
 
     static UIAssistant()
     {
-        bindings.Add(typeof(AnimationSpeedTrack), BindingToAnimator);
+        bindings.Add(typeof(AnimationSpeedTrack), BindingToNode);
         bindings.Add(typeof(UnityEngine.Timeline.AnimationTrack), BindingToAnimator);
         bindings.Add(typeof(AnimationTriggerTrack), BindingToAnimator);
 

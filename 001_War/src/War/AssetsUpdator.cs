@@ -450,6 +450,12 @@ namespace War
 
             if(shouldInstallApk) yield break;
 
+            if ((long)serverUpdateInfo["version"] > assetsVersion)
+            {
+                (m_ThreadUnpack = new Thread(StartUnpackToPersistent) { IsBackground = true }).Start(basePersistentPath);
+                yield return HandlePatchsFromServer((string)serverUpdateInfo["patch_url"], assetsVersion, (long)serverUpdateInfo["version"]);
+                yield break;
+            }
             yield return OnUpdateCompleted();
         }
 
