@@ -141,7 +141,7 @@ public static class UpdateExample
         string conf = File.ReadAllText(Path.Combine(cdnDir, "nginx.conf"))
             .Replace("@PORT@", CdnPort.ToString()).Replace("@ROOT@", Path.Combine(cdnDir, "www")).Replace("@TMP@", tmp);
         File.WriteAllText(Path.Combine(tmp, "nginx.conf"), conf);
-        var nginx = Process.Start(new ProcessStartInfo("nginx", "-p " + tmp + " -e stderr -c " + Path.Combine(tmp, "nginx.conf")) { UseShellExecute = false });
+        var nginx = Process.Start(new ProcessStartInfo("nginx", "-p " + tmp + " -e " + Path.Combine(tmp, "error.log") + " -c " + Path.Combine(tmp, "nginx.conf")) { UseShellExecute = false });
         for (int i = 0; i < 50 && !Listening(CdnPort); i++)
             System.Threading.Thread.Sleep(100);
         Say("CDN: nginx on 127.0.0.1:" + CdnPort + " over " + Path.Combine(cdnDir, "www"));

@@ -20,12 +20,12 @@ public class ParticleSpawnTrack : TrackAsset
     public override Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount)
     {
         PlayableDirector playableDirector = go.GetComponent<PlayableDirector>();
-        // If the owner has no PlayableDirector this throws; an unbound track leaves the clips'
-        // parent fields untouched.
+        // If the owner has no PlayableDirector this throws; an unbound track with no parents leaves
+        // the clips' parent fields untouched.
         Transform track = playableDirector.GetGenericBinding(this) as Transform;
         foreach (var clip in GetClips()) {
             ParticleSpawnClip asset = clip.asset as ParticleSpawnClip;
-            if (asset && track) {
+            if (asset && (track || parents.Count > 0)) {
                 asset.parent = track;
                 // Every clip gets this same list instance, not a copy, so each Transform in it at
                 // graph start gets an effect from every clip.

@@ -34,7 +34,7 @@ namespace War.Base
         public static HashSet<string> streamingFiles = new HashSet<string>();
         public static HashSet<string> downloadFiles = new HashSet<string>();
 
-        public static event Action<string, string> trackEvent;
+        public static Action<string, string> trackEvent;
 
         public static void NEXT_DNS()
         {

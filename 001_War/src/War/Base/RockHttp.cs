@@ -12,7 +12,8 @@ namespace War.Base
         public string url;
     }
 
-    // Asks a set of URLs on a worker thread; callback gets this object (on that thread) after each answer.
+    // Asks a set of URLs on a worker thread, round after round (at most timeout rounds) until the callback sets
+    // finish; the callback gets this object, on that thread, after each answer kept in Cache.
     public class RockHttp
     {
         public int timeout;
@@ -39,8 +40,10 @@ namespace War.Base
             {
                 if (round > 0)
                     Thread.Sleep(1000);
-                foreach (string url in urls)
+                for (int k = 0; k < urls.Length; k++)
                 {
+                    // Start from the host AssetBundleManager.DNS_IND chooses.
+                    string url = urls[(AssetBundleManager.DNS_IND + k) % urls.Length];
                     string text;
                     try
                     {
