@@ -76,7 +76,9 @@ public static class UpdateExample
 
         var updator = new GameObject("AssetsUpdator").AddComponent<AssetsUpdator>();
         GameObject install = confirm.transform.GetChild(1).gameObject;
-        EngineLoop.RunUntil(() => AssetsUpdator.IsReady || errorRepeated || install.activeSelf, 6000, 1f / 30, 5);
+        // Ends when ready, at the install prompt, when an error repeats, or 300 frames after an error with nothing since.
+        Func<bool> stalled = () => errors.Count > 0 && Time.frameCount - lastSaid > 300;
+        EngineLoop.RunUntil(() => AssetsUpdator.IsReady || errorRepeated || install.activeSelf || stalled(), 6000, 1f / 30, 5);
 
         bool ok = AssetsUpdator.IsReady;
         if (install.activeSelf)
@@ -86,7 +88,7 @@ public static class UpdateExample
             ok = true;
         }
         else if (!ok)
-            Say(errorRepeated ? "stopped: an error repeated" : "stopped: not ready in time");
+            Say(errorRepeated ? "stopped: an error repeated" : stalled() ? "stopped: nothing since the error" : "stopped: not ready in time");
         EngineLoop.RunFrames(30, 1f / 30);
 
         Say("ready " + AssetsUpdator.IsReady + ", reviewing " + AssetsUpdator.s_IsReviewing);
@@ -110,8 +112,11 @@ public static class UpdateExample
         return ok ? 0 : 1;
     }
 
+    static int lastSaid;
+
     static void Say(string text)
     {
+        lastSaid = Time.frameCount;
         Console.WriteLine("[update] " + text);
     }
 

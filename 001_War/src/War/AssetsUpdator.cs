@@ -534,6 +534,7 @@ namespace War
                             files = Directory.GetFiles(basePersistentPath, "*.apk??", SearchOption.TopDirectoryOnly);
                             foreach (var exist in files)
                             {
+                                if (exist.EndsWith(".apk")) continue;
                                 Log("delete exist apk-part " + exist);
                                 File.Delete(exist);
                             }
