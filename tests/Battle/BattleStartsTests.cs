@@ -6,280 +6,277 @@ using UnityEngine.Timeline;
 using UnityEngine.UI;
 using War.Battle;
 using Xunit;
+using static BattleScene;
 
-namespace Tests.Battle
+public class BattleHotfixTrack : TrackAsset { }
+
+public class BattleStartsTests
 {
-    public class HotfixTrack : TrackAsset { }
+    readonly BattleScene s;
 
-    public class BattleStartsTests
+    public BattleStartsTests()
     {
-        readonly Scene s;
+        TestHost.Reset();
+        BattleEvent.OnRoundActionBind = null;
+        Config.EnableMoveAttackBehaviour = false;
+        s = new BattleScene();
+    }
 
-        public BattleStartsTests()
+    T Track<T>(EpisodeAction a, int segment = 0) where T : TrackAsset, new()
+    {
+        T t = a.skill.CreateTrack<T>(null, typeof(T).Name);
+        typeof(T).GetField("segment")?.SetValue(t, segment);
+        return t;
+    }
+
+    Object Bound(TrackAsset t) => s.director.GetGenericBinding(t);
+
+    [Fact]
+    public void RoundActionBindsEveryTrackType()
+    {
+        var a = s.Action(0, 6, 7);
+        BattleActorNode caster = s.nodes[0];
+        Role role = s.player.roles[1];
+        var flash = Track<FlashTrack>(a);
+        FlashClip flashClip = FlashClipOf(flash);
+        var attack = Track<ParticleAttackTrack>(a);
+        var move = Track<MoveAttackTrack>(a);
+        var evt = Track<EventTrack>(a);
+        var want = new Dictionary<TrackAsset, Object>
         {
-            TestHost.Reset();
-            BattleEvent.OnRoundActionBind = null;
-            Config.EnableMoveAttackBehaviour = false;
-            s = new Scene();
-        }
+            [Track<AnimationSpeedTrack>(a)] = caster, [Track<CardDissolveTrack>(a)] = caster, [Track<GraynessTrack>(a)] = caster,
+            [Track<HudTrack>(a)] = caster, [Track<JumpoutTrack>(a)] = caster, [Track<ShrinkTrack>(a)] = caster,
+            [Track<SpriteColorTrack>(a)] = caster, [Track<TransformAnimationTrack>(a)] = caster, [flash] = caster,
+            [Track<AnimationTrack>(a)] = caster.card.animator, [Track<AnimationTriggerTrack>(a)] = caster.card.animator,
+            [Track<AudioTrack>(a)] = role.audio, [Track<AudioExTrack>(a)] = role.audio,
+            [Track<CameraShakeTrack>(a)] = s.hub.GetComponent<Animator>(),
+            [Track<ParticleSpawnTrack>(a)] = role.roleGO.transform, [attack] = role.roleGO.transform,
+            [move] = role.roleGO.transform, [Track<CrazingTrack>(a)] = role.roleGO.transform,
+        };
+        s.player.Play(a);
+        Assert.Same(a.skill, s.director.playableAsset);
+        Assert.Equal(PlayState.Playing, s.director.state);
+        foreach (var pair in want) Assert.Same(pair.Value, Bound(pair.Key));
+        var targets = new[] { s.nodes[6], s.nodes[7] };
+        Assert.Equal(targets, flashClip.nodes);
+        Assert.Same(caster, attack.source);
+        Assert.Equal(targets, attack.dest);
+        Assert.Equal(targets, move.dest);
+        Assert.Equal(new[] { 6, 7 }, move.targetPosSet);
+        Assert.Same(a, evt.bindEpisode);
+        Assert.DoesNotContain(a.skill.GetOutputTracks(), t => t.muted);
+    }
 
-        T Track<T>(EpisodeAction a, int segment = 0) where T : TrackAsset, new()
-        {
-            T t = a.skill.CreateTrack<T>(null, typeof(T).Name);
-            typeof(T).GetField("segment")?.SetValue(t, segment);
-            return t;
-        }
+    [Fact]
+    public void MissingSegmentMutesTracks()
+    {
+        var a = s.Action(0, 6);
+        Track<AnimationTriggerTrack>(a, 1);
+        Track<ParticleAttackTrack>(a, 1);
+        Track<EventTrack>(a, 1);
+        Track<AudioExTrack>(a, 1).CreateClip(AudioClip.Create("slash", 44100, 1, 44100, false));
+        s.player.Play(a);
+        Assert.All(a.skill.GetOutputTracks(), t => Assert.True(t.muted));
+        EngineLoop.Step();
+        Assert.False(s.player.roles[1].audio.isPlaying);
+        a.targets.Add(new List<uint> { 2 });
+        s.player.Play(a);
+        Assert.All(a.skill.GetOutputTracks(), t => Assert.False(t.muted));
+    }
 
-        Object Bound(TrackAsset t) => s.director.GetGenericBinding(t);
+    [Fact]
+    public void ParticleSpawnStamps()
+    {
+        var a = s.Action(0, 6, 7);
+        a.targets.Add(new List<uint> { 3 });
+        var source = Track<ParticleSpawnTrack>(a);
+        source.bindingStamp = TrackBindingStamp.source;
+        var several = Track<ParticleSpawnTrack>(a);
+        several.bindingStamp = TrackBindingStamp.specify;
+        var one = Track<ParticleSpawnTrack>(a, 1);
+        one.bindingStamp = TrackBindingStamp.specify;
+        s.player.Play(a);
+        Assert.Same(s.player.roles[1].roleGO.transform, Bound(source));
+        Assert.Null(Bound(several));
+        Assert.Equal(new[] { s.player.roles[2].roleGO.transform, s.player.roles[3].roleGO.transform }, several.parents);
+        Assert.Same(s.player.roles[3].roleGO.transform, Bound(one));
+    }
 
-        [Fact]
-        public void RoundActionBindingBindsEveryTrackTypeThroughBattlePlayer()
-        {
-            var a = s.Action(0, 6, 7);
-            BattleActorNode caster = s.nodes[0];
-            Role role = s.player.roles[1];
-            var flash = Track<FlashTrack>(a);
-            FlashClip flashClip = FlashClipOf(flash);
-            var attack = Track<ParticleAttackTrack>(a);
-            var move = Track<MoveAttackTrack>(a);
-            var evt = Track<EventTrack>(a);
-            var want = new Dictionary<TrackAsset, Object>
-            {
-                [Track<AnimationSpeedTrack>(a)] = caster, [Track<CardDissolveTrack>(a)] = caster, [Track<GraynessTrack>(a)] = caster,
-                [Track<HudTrack>(a)] = caster, [Track<JumpoutTrack>(a)] = caster, [Track<ShrinkTrack>(a)] = caster,
-                [Track<SpriteColorTrack>(a)] = caster, [Track<TransformAnimationTrack>(a)] = caster, [flash] = caster,
-                [Track<AnimationTrack>(a)] = caster.card.animator, [Track<AnimationTriggerTrack>(a)] = caster.card.animator,
-                [Track<AudioTrack>(a)] = role.audio, [Track<AudioExTrack>(a)] = role.audio,
-                [Track<CameraShakeTrack>(a)] = s.hub.GetComponent<Animator>(),
-                [Track<ParticleSpawnTrack>(a)] = role.roleGO.transform, [attack] = role.roleGO.transform,
-                [move] = role.roleGO.transform, [Track<CrazingTrack>(a)] = role.roleGO.transform,
-            };
-            s.player.Play(a);
-            Assert.Same(a.skill, s.director.playableAsset);
-            Assert.Equal(PlayState.Playing, s.director.state);
-            foreach (var pair in want) Assert.Same(pair.Value, Bound(pair.Key));
-            var targets = new[] { s.nodes[6], s.nodes[7] };
-            Assert.Equal(targets, flashClip.nodes);
-            Assert.Same(caster, attack.source);
-            Assert.Equal(targets, attack.dest);
-            Assert.Equal(targets, move.dest);
-            Assert.Equal(new[] { 6, 7 }, move.targetPosSet);
-            Assert.Same(a, evt.bindEpisode);
-            Assert.DoesNotContain(a.skill.GetOutputTracks(), t => t.muted);
-        }
+    [Fact]
+    public void SpriteColorStamps()
+    {
+        var a = s.Action(0, 6, 7);
+        var none = Track<SpriteColorTrack>(a);
+        var specify = Track<SpriteColorTrack>(a);
+        specify.bindingStamp = TrackBindingStamp.specify;
+        s.player.Play(a);
+        Assert.Same(s.nodes[0], Bound(none));
+        Assert.Same(s.nodes[6], Bound(specify));
+    }
 
-        [Fact]
-        public void TracksOfASegmentTheActionLacksAreMutedUntilItHasIt()
-        {
-            var a = s.Action(0, 6);
-            Track<AnimationTriggerTrack>(a, 1);
-            Track<ParticleAttackTrack>(a, 1);
-            Track<EventTrack>(a, 1);
-            Track<AudioExTrack>(a, 1).CreateClip(AudioClip.Create("slash", 44100, 1, 44100, false));
-            s.player.Play(a);
-            Assert.All(a.skill.GetOutputTracks(), t => Assert.True(t.muted));
-            EngineLoop.Step();
-            Assert.False(s.player.roles[1].audio.isPlaying);
-            a.targets.Add(new List<uint> { 2 });
-            s.player.Play(a);
-            Assert.All(a.skill.GetOutputTracks(), t => Assert.False(t.muted));
-        }
+    static FlashClip FlashClipOf(FlashTrack t) => (FlashClip)t.CreateClip<FlashClip>().asset;
 
-        [Fact]
-        public void ParticleSpawnStampsChooseCasterOneTargetOrTheParentsList()
-        {
-            var a = s.Action(0, 6, 7);
-            a.targets.Add(new List<uint> { 3 });
-            var source = Track<ParticleSpawnTrack>(a);
-            source.bindingStamp = TrackBindingStamp.source;
-            var several = Track<ParticleSpawnTrack>(a);
-            several.bindingStamp = TrackBindingStamp.specify;
-            var one = Track<ParticleSpawnTrack>(a, 1);
-            one.bindingStamp = TrackBindingStamp.specify;
-            s.player.Play(a);
-            Assert.Same(s.player.roles[1].roleGO.transform, Bound(source));
-            Assert.Null(Bound(several));
-            Assert.Equal(new[] { s.player.roles[2].roleGO.transform, s.player.roles[3].roleGO.transform }, several.parents);
-            Assert.Same(s.player.roles[3].roleGO.transform, Bound(one));
-        }
+    [Fact]
+    public void FlashStamps()
+    {
+        var a = s.Action(0, 6, 7);
+        FlashClip targets = FlashClipOf(Track<FlashTrack>(a));
+        var track = Track<FlashTrack>(a);
+        track.bindingStamp = TrackBindingStamp.caster;
+        FlashClip caster = FlashClipOf(track);
+        s.player.Play(a);
+        Assert.Equal(new[] { s.nodes[6], s.nodes[7] }, targets.nodes);
+        Assert.Equal(new[] { s.nodes[0] }, caster.nodes);
+        Assert.Same(s.nodes[0], Bound(track));
+    }
 
-        [Fact]
-        public void SpriteColorStampSpecifyBindsTheFirstTargetNode()
-        {
-            var a = s.Action(0, 6, 7);
-            var none = Track<SpriteColorTrack>(a);
-            var specify = Track<SpriteColorTrack>(a);
-            specify.bindingStamp = TrackBindingStamp.specify;
-            s.player.Play(a);
-            Assert.Same(s.nodes[0], Bound(none));
-            Assert.Same(s.nodes[6], Bound(specify));
-        }
+    [Fact]
+    public void OutOfRangeSegments()
+    {
+        var a = s.Action(0, 6);
+        var attack = Track<ParticleAttackTrack>(a, 3);
+        var move = Track<MoveAttackTrack>(a, 3);
+        var color = Track<SpriteColorTrack>(a, 3);
+        color.bindingStamp = TrackBindingStamp.specify;
+        FlashClip flash = FlashClipOf(Track<FlashTrack>(a, 3));
+        s.player.Play(a);
+        Assert.Same(s.nodes[0], attack.source);
+        Assert.Empty(attack.dest);
+        Assert.True(attack.muted);
+        Assert.Same(s.nodes[0], move.source);
+        Assert.Null(move.dest);
+        Assert.Null(move.targetPosSet);
+        Assert.Same(s.nodes[0], Bound(color));
+        Assert.Null(flash.nodes);
+    }
 
-        static FlashClip FlashClipOf(FlashTrack t) => (FlashClip)t.CreateClip<FlashClip>().asset;
+    [Fact]
+    public void RoleWithoutPlayer()
+    {
+        var a = s.Action(0, 6);
+        Role lone = s.player.roles[1];
+        a.role = new Role(null) { node = lone.node };
+        a.role.SetDirector(s.director, lone.roleGO);
+        var attack = Track<ParticleAttackTrack>(a, 1);
+        var move = Track<MoveAttackTrack>(a);
+        s.player.Play(a);
+        Assert.Null(a.player);
+        Assert.Same(lone.roleGO.transform, Bound(attack));
+        Assert.Same(lone.roleGO.transform, Bound(move));
+        Assert.Null(attack.source);
+        Assert.False(attack.muted);
+        Assert.Null(move.dest);
+    }
 
-        [Fact]
-        public void FlashStampsGiveTheClipsTheTargetsOrTheCaster()
-        {
-            var a = s.Action(0, 6, 7);
-            FlashClip targets = FlashClipOf(Track<FlashTrack>(a));
-            var track = Track<FlashTrack>(a);
-            track.bindingStamp = TrackBindingStamp.caster;
-            FlashClip caster = FlashClipOf(track);
-            s.player.Play(a);
-            Assert.Equal(new[] { s.nodes[6], s.nodes[7] }, targets.nodes);
-            Assert.Equal(new[] { s.nodes[0] }, caster.nodes);
-            Assert.Same(s.nodes[0], Bound(track));
-        }
+    [Fact]
+    public void RoleWithoutCard()
+    {
+        var a = s.Action(0, 6);
+        s.nodes[0].DettachActor();
+        var trigger = Track<AnimationTriggerTrack>(a, 1);
+        var shrink = Track<ShrinkTrack>(a);
+        s.player.Play(a);
+        Assert.Null(Bound(trigger));
+        Assert.False(trigger.muted);
+        Assert.Same(s.nodes[0], Bound(shrink));
+    }
 
-        [Fact]
-        public void OutOfRangeSegmentsKeepTheCasterAndEmptyTheTargets()
-        {
-            var a = s.Action(0, 6);
-            var attack = Track<ParticleAttackTrack>(a, 3);
-            var move = Track<MoveAttackTrack>(a, 3);
-            var color = Track<SpriteColorTrack>(a, 3);
-            color.bindingStamp = TrackBindingStamp.specify;
-            FlashClip flash = FlashClipOf(Track<FlashTrack>(a, 3));
-            s.player.Play(a);
-            Assert.Same(s.nodes[0], attack.source);
-            Assert.Empty(attack.dest);
-            Assert.True(attack.muted);
-            Assert.Same(s.nodes[0], move.source);
-            Assert.Null(move.dest);
-            Assert.Null(move.targetPosSet);
-            Assert.Same(s.nodes[0], Bound(color));
-            Assert.Null(flash.nodes);
-        }
+    [Fact]
+    public void HotfixHandlersMerged()
+    {
+        War.Hotfix.BattleTracksBinding.Register(typeof(BattleHotfixTrack), (d, b, e) => d.SetGenericBinding(b.sourceObject, e.role.node.Hud.transform));
+        var a = s.Action(0, 6);
+        a.role = s.player.roles[1];
+        var hot = Track<BattleHotfixTrack>(a);
+        var shrink = Track<ShrinkTrack>(a);
+        var table = new War.Battle.BattleTracksBinding();
+        foreach (PlayableBinding b in a.skill.outputs) table.Bind(s.director, b, a);
+        Assert.Same(s.nodes[0].Hud.transform, Bound(hot));
+        Assert.Same(s.nodes[0], Bound(shrink));
+    }
 
-        [Fact]
-        public void RoleWithoutPlayerStillBindsTheRoleTransform()
-        {
-            var a = s.Action(0, 6);
-            Role lone = s.player.roles[1];
-            a.role = new Role(null) { node = lone.node };
-            a.role.SetDirector(s.director, lone.roleGO);
-            var attack = Track<ParticleAttackTrack>(a, 1);
-            var move = Track<MoveAttackTrack>(a);
-            s.player.Play(a);
-            Assert.Null(a.player);
-            Assert.Same(lone.roleGO.transform, Bound(attack));
-            Assert.Same(lone.roleGO.transform, Bound(move));
-            Assert.Null(attack.source);
-            Assert.False(attack.muted);
-            Assert.Null(move.dest);
-        }
+    [Fact]
+    public void UiPanelPlaysToPlayEnd()
+    {
+        var ui = Panel(out TimelineAsset tl, out List<string> events);
+        ui.Play(tl);
+        Assert.Equal(new[] { "PlayBegin" }, events);
+        Assert.Same(ui.node, s.director.GetGenericBinding(tl.GetOutputTracks().First()));
+        s.Go(0.5);
+        Assert.Equal(2f, ui.node.card.animator.speed);
+        Assert.True(ui.audioSource.isPlaying);
+        EngineLoop.RunUntil(() => !ui.IsPlaying());
+        EngineLoop.Step();
+        Assert.Equal(new[] { "PlayBegin", "PlayEnd" }, events);
+        Assert.Equal(1f, ui.node.card.animator.speed);
+    }
 
-        [Fact]
-        public void RoleWithoutCardLeavesTheTriggerTrackAsItWas()
-        {
-            var a = s.Action(0, 6);
-            s.nodes[0].DettachActor();
-            var trigger = Track<AnimationTriggerTrack>(a, 1);
-            var shrink = Track<ShrinkTrack>(a);
-            s.player.Play(a);
-            Assert.Null(Bound(trigger));
-            Assert.False(trigger.muted);
-            Assert.Same(s.nodes[0], Bound(shrink));
-        }
+    [Fact]
+    public void UiPanelStopCancelsWithoutPlayEnd()
+    {
+        var ui = Panel(out TimelineAsset tl, out List<string> events);
+        ui.Play(tl);
+        s.Go(0.5);
+        ui.Stop();
+        EngineLoop.RunFrames(40);
+        Assert.Equal(new[] { "PlayBegin" }, events);
+        Assert.NotEqual(PlayState.Playing, s.director.state);
+        Assert.Null(s.director.playableAsset);
+    }
 
-        [Fact]
-        public void HotfixHandlersAreMergedWithTheBuiltInTable()
-        {
-            War.Hotfix.BattleTracksBinding.Register(typeof(HotfixTrack), (d, b, e) => d.SetGenericBinding(b.sourceObject, e.role.node.Hud.transform));
-            var a = s.Action(0, 6);
-            a.role = s.player.roles[1];
-            var hot = Track<HotfixTrack>(a);
-            var shrink = Track<ShrinkTrack>(a);
-            var table = new War.Battle.BattleTracksBinding();
-            foreach (PlayableBinding b in a.skill.outputs) table.Bind(s.director, b, a);
-            Assert.Same(s.nodes[0].Hud.transform, Bound(hot));
-            Assert.Same(s.nodes[0], Bound(shrink));
-        }
+    UIAssistant Panel(out TimelineAsset tl, out List<string> events)
+    {
+        var panel = new GameObject("Panel", typeof(AudioSource));
+        var node = Child(panel, "PanelNode", Vector3.zero).AddComponent<BattleActorNode>();
+        node.AttachActor(Object.Instantiate(s.hero));
+        var ui = panel.AddComponent<UIAssistant>();
+        ui.director = s.director;
+        ui.node = node;
+        ui.audioSource = panel.GetComponent<AudioSource>();
+        var list = events = new List<string>();
+        ui.RegisterHandler(e => list.Add(e));
+        tl = ScriptableObject.CreateInstance<TimelineAsset>();
+        Clip<AnimationSpeedTrack, AnimationSpeedClip>(tl, out _).template.speed = 2;
+        tl.CreateTrack<AudioTrack>(null, "Audio").CreateClip(AudioClip.Create("panel", 44100, 1, 44100, false));
+        return ui;
+    }
 
-        [Fact]
-        public void UiPanelTimelineBindsThePanelNodeAndRaisesPlayBeginAndPlayEnd()
-        {
-            var ui = Panel(out TimelineAsset tl, out List<string> events);
-            ui.Play(tl);
-            Assert.Equal(new[] { "PlayBegin" }, events);
-            Assert.Same(ui.node, s.director.GetGenericBinding(tl.GetOutputTracks().First()));
-            s.Go(0.5);
-            Assert.Equal(2f, ui.node.card.animator.speed);
-            Assert.True(ui.audioSource.isPlaying);
-            EngineLoop.RunUntil(() => !ui.IsPlaying());
-            EngineLoop.Step();
-            Assert.Equal(new[] { "PlayBegin", "PlayEnd" }, events);
-            Assert.Equal(1f, ui.node.card.animator.speed);
-        }
+    [Fact]
+    public void SkillEditorPreview()
+    {
+        Application.isPlaying = false;
+        Application.isEditor = true;
+        new GameObject("Bubbles").AddComponent<BattleTalkingBubbleManager>();
+        GameObject bubble = Child(s.hero.transform.parent.gameObject, "bubble", Vector3.zero);
+        Child(bubble, "label", Vector3.zero).AddComponent<Text>();
+        var tl = ScriptableObject.CreateInstance<TimelineAsset>();
+        var shrink = tl.CreateTrack<ShrinkTrack>(null, "Shrink");
+        var color = tl.CreateTrack<SpriteColorTrack>(null, "SpriteColor");
+        color.bindingStamp = TrackBindingStamp.specify;
+        s.director.playableAsset = tl;
+        var helper = s.director.gameObject.AddComponent<SkillEditHelper>();
+        helper.attacker = helper.defender = s.hero;
+        helper.attackerPos = 2;
+        helper.defenderPos = 9;
+        helper.bubble = bubble;
 
-        [Fact]
-        public void UiPanelStopCancelsWithoutPlayEnd()
-        {
-            var ui = Panel(out TimelineAsset tl, out List<string> events);
-            ui.Play(tl);
-            s.Go(0.5);
-            ui.Stop();
-            EngineLoop.RunFrames(40);
-            Assert.Equal(new[] { "PlayBegin" }, events);
-            Assert.NotEqual(PlayState.Playing, s.director.state);
-            Assert.Null(s.director.playableAsset);
-        }
+        EngineLoop.Step();
+        Assert.Same(s.nodes[2], s.player.roles[1].node);
+        Assert.Same(s.nodes[9], s.player.roles[2].node);
+        Assert.NotNull(s.nodes[2].card);
+        Assert.NotSame(s.hero, s.nodes[9].card.gameObject);
+        Assert.True(Config.EnableMoveAttackBehaviour);
+        helper.Bind();
+        Assert.Same(s.nodes[2], Bound(shrink));
+        Assert.Same(s.nodes[9], Bound(color));
+        helper.Bubble();
+        Assert.Equal(helper.bubbleText, Object.FindObjectsOfType<Text>().Single().text);
 
-        UIAssistant Panel(out TimelineAsset tl, out List<string> events)
-        {
-            var panel = new GameObject("Panel", typeof(AudioSource));
-            var node = Scene.Child(panel, "PanelNode", Vector3.zero).AddComponent<BattleActorNode>();
-            node.AttachActor(Object.Instantiate(s.hero));
-            var ui = panel.AddComponent<UIAssistant>();
-            ui.director = s.director;
-            ui.node = node;
-            ui.audioSource = panel.GetComponent<AudioSource>();
-            var list = events = new List<string>();
-            ui.RegisterHandler(e => list.Add(e));
-            tl = ScriptableObject.CreateInstance<TimelineAsset>();
-            Scene.Clip<AnimationSpeedTrack, AnimationSpeedClip>(tl, out _).template.speed = 2;
-            tl.CreateTrack<AudioTrack>(null, "Audio").CreateClip(AudioClip.Create("panel", 44100, 1, 44100, false));
-            return ui;
-        }
-
-        [Fact]
-        public void SkillEditorPreviewLoadsBindsBubblesAndUnloads()
-        {
-            Application.isPlaying = false;
-            Application.isEditor = true;
-            GameObject editor = s.director.gameObject;
-            new GameObject("Bubbles").AddComponent<BattleTalkingBubbleManager>();
-            GameObject bubble = Scene.Child(s.hero.transform.parent.gameObject, "bubble", Vector3.zero);
-            Scene.Child(bubble, "label", Vector3.zero).AddComponent<Text>();
-            var tl = ScriptableObject.CreateInstance<TimelineAsset>();
-            var shrink = tl.CreateTrack<ShrinkTrack>(null, "Shrink");
-            var color = tl.CreateTrack<SpriteColorTrack>(null, "SpriteColor");
-            color.bindingStamp = TrackBindingStamp.specify;
-            s.director.playableAsset = tl;
-            var helper = editor.AddComponent<SkillEditHelper>();
-            helper.attacker = helper.defender = s.hero;
-            helper.attackerPos = 2;
-            helper.defenderPos = 9;
-            helper.bubble = bubble;
-
-            EngineLoop.Step();
-            Assert.Same(s.nodes[2], s.player.roles[1].node);
-            Assert.Same(s.nodes[9], s.player.roles[2].node);
-            Assert.NotNull(s.nodes[2].card);
-            Assert.NotSame(s.hero, s.nodes[9].card.gameObject);
-            Assert.True(Config.EnableMoveAttackBehaviour);
-            helper.Bind();
-            Assert.Same(s.nodes[2], Bound(shrink));
-            Assert.Same(s.nodes[9], Bound(color));
-            helper.Bubble();
-            Assert.Equal(helper.bubbleText, Object.FindObjectsOfType<Text>().Single().text);
-
-            Object.Destroy(helper);
-            EngineLoop.Step();
-            Assert.Null(s.nodes[2].card);
-            Assert.Null(s.nodes[9].card);
-            Assert.Empty(Object.FindObjectsOfType<Card>());
-            Assert.False(Config.EnableMoveAttackBehaviour);
-        }
+        Object.Destroy(helper);
+        EngineLoop.Step();
+        Assert.Null(s.nodes[2].card);
+        Assert.Null(s.nodes[9].card);
+        Assert.Empty(Object.FindObjectsOfType<Card>());
+        Assert.False(Config.EnableMoveAttackBehaviour);
     }
 }
