@@ -124,8 +124,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, (double)value);
         public static void SetString(string key, string value) => Set(key, value);
-        public static bool HasKey(string key) => Data[key] != null;
-        public static void DeleteKey(string key) { Data.Remove(key); Save(); }
 
         public static void Save()
         {

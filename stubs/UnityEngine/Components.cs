@@ -23,7 +23,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool isPlaying { get; private set; }
         public float time { get; set; }
-        public float volume { get; set; } = 1;
         public bool mute { get; set; }
         public bool loop { get; set; }
         public void Play() { isPlaying = true; time = 0; }
@@ -135,7 +134,6 @@ namespace UnityEngine
     public sealed partial class MaterialPropertyBlock
     {
         internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public bool isEmpty => values.Count == 0;
         public void Clear() => values.Clear();
         public void SetFloat(string name, float value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0;
@@ -150,7 +148,6 @@ namespace UnityEngine
         bool loop = true;
         [NonSerialized] bool paused;
         public bool isPlaying { get; private set; }
-        public bool isStopped => !isPlaying && !paused;
         public float time { get; set; }
         public int particleCount { get; private set; }
         public MainModule main => new MainModule(this);
@@ -202,7 +199,6 @@ namespace UnityEngine
     public partial class AnimationClip : Object
     {
         readonly List<KeyValuePair<string, KeyValuePair<string, AnimationCurve>>> curves = new List<KeyValuePair<string, KeyValuePair<string, AnimationCurve>>>();
-        public bool legacy { get; set; }
         public float length => curves.Select(c => c.Value.Value.keys).Where(k => k.Length > 0).Select(k => k[k.Length - 1].time).DefaultIfEmpty(0).Max();
 
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)

@@ -160,7 +160,6 @@ namespace UnityEngine.Networking
     public partial class UnityWebRequest : IDisposable
     {
         internal WebFetch fetch;
-        readonly Dictionary<string, string> headers = new Dictionary<string, string>();
 
         public UnityWebRequest(string url) { this.url = url; downloadHandler = new DownloadHandler { owner = this }; }
 
@@ -173,11 +172,9 @@ namespace UnityEngine.Networking
         public string error { get { return isDone ? fetch.error : null; } }
         public long responseCode { get { return isDone ? fetch.responseCode : 0; } }
 
-        public void SetRequestHeader(string name, string value) { headers[name] = value; }
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            fetch = new WebFetch(url, headers, null, timeout);
+            fetch = new WebFetch(url, null, null, timeout);
             return new UnityWebRequestAsyncOperation { request = this };
         }
 

@@ -27,7 +27,6 @@ namespace UnityEngine
             set { if (this is Component c && c.go != null) c.go.name = value; else objName = value; }
         }
 
-        public int GetInstanceID() => id;
         public override int GetHashCode() => id;
         public override bool Equals(object o) => (o == null || o is Object) && this == (Object)o;
         public override string ToString() => name + " (" + GetType().FullName + ")";
