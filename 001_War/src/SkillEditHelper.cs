@@ -127,6 +127,7 @@ public class SkillEditHelper : MonoBehaviour
 	{
 		Role role = new Role(battlePlayer);
 		role.id = id;
+		role.position = pos;
 		role.audio = node.GetComponent<AudioSource>();
 		role.SetDirector(director, go);
 		role.node = node;

@@ -253,6 +253,7 @@ public class BattleStartsTests
         var shrink = tl.CreateTrack<ShrinkTrack>(null, "Shrink");
         var color = tl.CreateTrack<SpriteColorTrack>(null, "SpriteColor");
         color.bindingStamp = TrackBindingStamp.specify;
+        var move = tl.CreateTrack<MoveAttackTrack>(null, "MoveAttack");
         s.director.playableAsset = tl;
         var helper = s.director.gameObject.AddComponent<SkillEditHelper>();
         helper.attacker = helper.defender = s.hero;
@@ -269,6 +270,7 @@ public class BattleStartsTests
         helper.Bind();
         Assert.Same(s.nodes[2], Bound(shrink));
         Assert.Same(s.nodes[9], Bound(color));
+        Assert.Equal(new[] { 9 }, move.targetPosSet);
         helper.Bubble();
         Assert.Equal(helper.bubbleText, Object.FindObjectsOfType<Text>().Single().text);
 
