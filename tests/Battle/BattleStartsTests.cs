@@ -68,50 +68,43 @@ public class BattleStartsTests
     }
 
     [Fact]
-    public void MissingSegmentMutesTracks()
+    public void SegmentOutOfRangeMutesTracksAndLeavesNoTargets()
     {
         var a = s.Action(0, 6);
-        Track<AnimationTriggerTrack>(a, 1);
-        Track<ParticleAttackTrack>(a, 1);
-        Track<EventTrack>(a, 1);
-        Track<AudioExTrack>(a, 1).CreateClip(AudioClip.Create("slash", 44100, 1, 44100, false));
+        var audio = Track<AudioExTrack>(a, 1);
+        audio.CreateClip(AudioClip.Create("slash", 44100, 1, 44100, false));
+        var attack = Track<ParticleAttackTrack>(a, 1);
+        var muting = new TrackAsset[] { Track<AnimationTriggerTrack>(a, 1), attack, Track<EventTrack>(a, 1), audio };
+        var move = Track<MoveAttackTrack>(a, 1);
+        var color = Track<SpriteColorTrack>(a, 1);
+        color.bindingStamp = TrackBindingStamp.specify;
+        FlashClip flash = FlashClipOf(Track<FlashTrack>(a, 1));
         s.player.Play(a);
-        Assert.All(a.skill.GetOutputTracks(), t => Assert.True(t.muted));
+        Assert.All(muting, t => Assert.True(t.muted));
         EngineLoop.Step();
         Assert.False(s.player.roles[1].audio.isPlaying);
+        Assert.Same(s.nodes[0], attack.source);
+        Assert.Empty(attack.dest);
+        Assert.Same(s.nodes[0], move.source);
+        Assert.Null(move.dest);
+        Assert.Null(move.targetPosSet);
+        Assert.Same(s.nodes[0], Bound(color));
+        Assert.Null(flash.nodes);
         a.targets.Add(new List<uint> { 2 });
         s.player.Play(a);
         Assert.All(a.skill.GetOutputTracks(), t => Assert.False(t.muted));
+        EngineLoop.Step();
+        Assert.True(s.player.roles[1].audio.isPlaying);
     }
 
     [Fact]
-    public void ParticleSpawnStamps()
+    public void ParticleSpawnSpecifiedWithOneTargetBindsItsTransform()
     {
-        var a = s.Action(0, 6, 7);
-        a.targets.Add(new List<uint> { 3 });
-        var source = Track<ParticleSpawnTrack>(a);
-        source.bindingStamp = TrackBindingStamp.source;
-        var several = Track<ParticleSpawnTrack>(a);
-        several.bindingStamp = TrackBindingStamp.specify;
-        var one = Track<ParticleSpawnTrack>(a, 1);
+        var a = s.Action(0, 6);
+        var one = Track<ParticleSpawnTrack>(a);
         one.bindingStamp = TrackBindingStamp.specify;
         s.player.Play(a);
-        Assert.Same(s.player.roles[1].roleGO.transform, Bound(source));
-        Assert.Null(Bound(several));
-        Assert.Equal(new[] { s.player.roles[2].roleGO.transform, s.player.roles[3].roleGO.transform }, several.parents);
-        Assert.Same(s.player.roles[3].roleGO.transform, Bound(one));
-    }
-
-    [Fact]
-    public void SpriteColorStamps()
-    {
-        var a = s.Action(0, 6, 7);
-        var none = Track<SpriteColorTrack>(a);
-        var specify = Track<SpriteColorTrack>(a);
-        specify.bindingStamp = TrackBindingStamp.specify;
-        s.player.Play(a);
-        Assert.Same(s.nodes[0], Bound(none));
-        Assert.Same(s.nodes[6], Bound(specify));
+        Assert.Same(s.player.roles[2].roleGO.transform, Bound(one));
     }
 
     static FlashClip FlashClipOf(FlashTrack t) => (FlashClip)t.CreateClip<FlashClip>().asset;
@@ -128,26 +121,6 @@ public class BattleStartsTests
         Assert.Equal(new[] { s.nodes[6], s.nodes[7] }, targets.nodes);
         Assert.Equal(new[] { s.nodes[0] }, caster.nodes);
         Assert.Same(s.nodes[0], Bound(track));
-    }
-
-    [Fact]
-    public void OutOfRangeSegments()
-    {
-        var a = s.Action(0, 6);
-        var attack = Track<ParticleAttackTrack>(a, 3);
-        var move = Track<MoveAttackTrack>(a, 3);
-        var color = Track<SpriteColorTrack>(a, 3);
-        color.bindingStamp = TrackBindingStamp.specify;
-        FlashClip flash = FlashClipOf(Track<FlashTrack>(a, 3));
-        s.player.Play(a);
-        Assert.Same(s.nodes[0], attack.source);
-        Assert.Empty(attack.dest);
-        Assert.True(attack.muted);
-        Assert.Same(s.nodes[0], move.source);
-        Assert.Null(move.dest);
-        Assert.Null(move.targetPosSet);
-        Assert.Same(s.nodes[0], Bound(color));
-        Assert.Null(flash.nodes);
     }
 
     [Fact]

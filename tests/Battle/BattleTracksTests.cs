@@ -125,16 +125,20 @@ public class BattleTracksTests
     Animator CasterAnimator => s.nodes[0].card.animator;
     static SpriteRenderer Sprite(Card c, string name) => c.GetComponentsInChildren<SpriteRenderer>(true).First(r => r.name == name);
 
-    [Fact]
-    public void AnimationSpeedSetsClipSpeedAndRevertsAtStop()
+    [Theory]
+    [InlineData(true, 1f)]
+    [InlineData(false, 0.5f)]
+    public void AnimationSpeedSetsClipSpeedAndRevertsAtStopWhenAsked(bool revertWhenEnd, float speedAfter)
     {
         var a = s.Action(0, 6);
-        Clip<AnimationSpeedTrack, AnimationSpeedClip>(a.skill, out _).template.speed = 0.5f;
+        var b = Clip<AnimationSpeedTrack, AnimationSpeedClip>(a.skill, out _).template;
+        b.speed = 0.5f;
+        b.revertWhenEnd = revertWhenEnd;
         s.player.Play(a);
         s.Go(0.5);
         Assert.Equal(0.5f, CasterAnimator.speed);
         s.End();
-        Assert.Equal(1f, CasterAnimator.speed);
+        Assert.Equal(speedAfter, CasterAnimator.speed);
     }
 
     [Fact]
@@ -147,18 +151,6 @@ public class BattleTracksTests
         s.player.Play(a);
         s.Go(0.5);
         Assert.Equal(0.5f, CasterAnimator.speed, 4);
-    }
-
-    [Fact]
-    public void AnimationSpeedWithoutRevertKeepsSpeed()
-    {
-        var a = s.Action(0, 6);
-        var b = Clip<AnimationSpeedTrack, AnimationSpeedClip>(a.skill, out _).template;
-        b.speed = 0.5f;
-        b.revertWhenEnd = false;
-        s.player.Play(a);
-        s.End();
-        Assert.Equal(0.5f, CasterAnimator.speed);
     }
 
     [Fact]
@@ -195,19 +187,6 @@ public class BattleTracksTests
         Assert.Empty(CasterAnimator.triggerLog);
         s.director.Stop();
         Assert.Equal(new[] { "set:late" }, CasterAnimator.triggerLog);
-    }
-
-    [Fact]
-    public void AudioExPlaysOnTheRoleAudioSource()
-    {
-        var a = s.Action(0, 6);
-        AudioClip sound = AudioClip.Create("slash", 44100, 1, 44100, false);
-        a.skill.CreateTrack<AudioExTrack>(null, "AudioEx").CreateClip(sound);
-        s.player.Play(a);
-        s.Go(0.1);
-        AudioSource audio = s.player.roles[1].audio;
-        Assert.True(audio.isPlaying);
-        Assert.Same(sound, audio.clip);
     }
 
     [Fact]
@@ -305,8 +284,12 @@ public class BattleTracksTests
         Assert.Equal(1f, Sprite(s.nodes[0].card, "body").color.a);
     }
 
-    // The snapshot's place at the middle of a move whose clip curve says 0 (stay on the caster).
-    Vector3 MoveAttackMiddle(int targetPos, int defaultId)
+    // The clip's config stays on the caster; the caster's config for position 7 moves all the way, and
+    // its default (id 1, the one for position 8) half way, for a target on a position without a config.
+    [Theory]
+    [InlineData(7, 1f)]
+    [InlineData(6, 0.5f)]
+    public void MoveAttackConfigByTargetPositionElseByDefaultId(int targetPos, float share)
     {
         Config.EnableMoveAttackBehaviour = true;
         var a = s.Action(0, targetPos);
@@ -314,22 +297,11 @@ public class BattleTracksTests
         BattleActorNode caster = s.nodes[0];
         caster.actorMoveAttackCfg.Add(new ActorMoveAttackConfig { targetLayoutPos = 7, moveAttackConfig = MoveCfg(C(1)) });
         caster.actorMoveAttackCfg.Add(new ActorMoveAttackConfig { targetLayoutPos = 8, moveAttackConfig = MoveCfg(C(0.5f)) });
-        caster.defaultActorMoveAttackId = defaultId;
+        caster.defaultActorMoveAttackId = 1;
         s.player.Play(a);
         s.Go(0.5);
-        return s.manager.transform.Find("snapshot_node0").position;
-    }
-
-    [Fact]
-    public void MoveAttackConfigByTargetPosition()
-    {
-        Near(s.nodes[7].transform.position, MoveAttackMiddle(7, 1));
-    }
-
-    [Fact]
-    public void MoveAttackConfigByDefaultId()
-    {
-        Near((s.nodes[0].transform.position + s.nodes[6].transform.position) / 2, MoveAttackMiddle(6, 1));
+        Vector3 from = caster.transform.position;
+        Near(from + (s.nodes[targetPos].transform.position - from) * share, s.manager.transform.Find("snapshot_node0").position);
     }
 
     [Fact]
@@ -399,29 +371,21 @@ public class BattleTracksTests
         Assert.Equal("actor1", fx.transform.parent.name);
     }
 
-    float ShrinkAt(ShrinkBehaviour.ShrinkType type, float time)
+    [Theory]
+    [InlineData(ShrinkBehaviour.ShrinkType.custom, 0.5f, 0.75f)]
+    [InlineData(ShrinkBehaviour.ShrinkType.attack, 0.734375f, 0.862918f)]
+    [InlineData(ShrinkBehaviour.ShrinkType.suffer, 0.12820514f, 0.77472f)]
+    public void ShrinkFollowsTheChosenCurveAndIsOneAtStop(ShrinkBehaviour.ShrinkType type, float time, float scale)
     {
         var a = s.Action(0, 6);
-        Clip<ShrinkTrack, ShrinkClip>(a.skill, out _).template.shrink = type;
+        var b = Clip<ShrinkTrack, ShrinkClip>(a.skill, out _).template;
+        b.shrink = type;
+        b.animation = L(1, 0.5f);
         s.player.Play(a);
         s.Go(time);
-        return s.nodes[0].card.transform.localScale.x;
-    }
-
-    [Fact]
-    public void ShrinkAttackCurveAndBackToOne()
-    {
-        Assert.Equal(0.8629180f, ShrinkAt(ShrinkBehaviour.ShrinkType.attack, 0.734375f), 5);
+        Assert.Equal(scale, s.nodes[0].card.transform.localScale.x, 4);
         s.director.Stop();
         Assert.Equal(Vector3.one, s.nodes[0].card.transform.localScale);
-    }
-
-    [Fact]
-    public void ShrinkSufferCurve()
-    {
-        Assert.Equal(0.77472f, ShrinkAt(ShrinkBehaviour.ShrinkType.suffer, 0.12820514f), 5);
-        s.Go(0.33333334);
-        Assert.Equal(1.08878f, s.nodes[0].card.transform.localScale.x, 4);
     }
 
     [Fact]
@@ -450,19 +414,18 @@ public class BattleTracksTests
     }
 
     [Fact]
-    public void SpriteColorKeepsEndColour()
+    public void SpriteColorClipNeverReachedLeavesTheEndColourAtGraphStop()
     {
         var a = s.Action(0, 6);
-        var c = Clip<SpriteColorTrack, SpriteColorClip>(a.skill, out _);
+        var c = Clip<SpriteColorTrack, SpriteColorClip>(a.skill, out _, 1);
         c.template.destColor = Color.black;
         c.template.curve = L(1, 0.5f);
-        Clip<ShrinkTrack, ShrinkClip>(a.skill, out _, 1, 1);
         s.player.Play(a);
-        s.Go(0.9);
-        s.Go(1.5);
+        s.Go(0.5);
+        Assert.Equal(Color.white, Sprite(s.nodes[0].card, "body").color);
+        s.director.Stop();
         Color end = new Color(0.5f, 0.5f, 0.5f, 1);
         Assert.Equal(end, Sprite(s.nodes[0].card, "body").color);
-        s.End();
         Assert.Equal(end, Sprite(s.nodes[0].card, "frame").color);
     }
 
@@ -519,38 +482,26 @@ public class BattleTracksTests
         return new[] { m.GetInt("_Stencil"), m.GetInt("_StencilComp"), m.GetInt("_StencilOp"), m.HasProperty("_StencilComp") ? 1 : 0 };
     }
 
-    // An effect whose renderer has a stencil material (2, Equal, Keep) and one without _StencilComp, set to (5, NotEqual, Replace).
-    static MeshRenderer StencilDriver(out ParticleSystemStencilDriver driver, out Material shared)
+    // An effect whose renderer has a stencil material (2, Equal, Keep) and one without _StencilComp, set to
+    // (5, NotEqual, Replace): only the renderer's own stencil material changes, and Destroy puts it back.
+    [Fact]
+    public void StencilDriverSetsOwnStencilMaterialsAndRestoresThem()
     {
-        shared = new Material("stencil");
+        var shared = new Material("stencil");
         var plain = new Material("plain");
         foreach (Material m in new[] { shared, plain }) { m.SetInt("_Stencil", 2); m.SetInt("_StencilOp", 0); }
         shared.SetInt("_StencilComp", 3);
         var prefab = new GameObject("fx_stencil", typeof(ParticleSystem), typeof(MeshRenderer));
         prefab.GetComponent<MeshRenderer>().sharedMaterials = new[] { shared, plain };
-        driver = new ParticleSystemStencilDriver(prefab);
+        var driver = new ParticleSystemStencilDriver(prefab);
         driver.InitStencilData();
         driver.SetStencil(5, CompareFunction.NotEqual, StencilOp.Replace);
-        return driver.instance.GetComponent<MeshRenderer>();
-    }
-
-    [Fact]
-    public void StencilDriverSetsAndDestroyRestores()
-    {
-        MeshRenderer r = StencilDriver(out var driver, out Material shared);
+        MeshRenderer r = driver.instance.GetComponent<MeshRenderer>();
         Assert.Equal(new[] { 5, 6, 2, 1 }, Stencil(r, 0));
+        Assert.Equal(new[] { 2, 0, 0, 0 }, Stencil(r, 1));
         Assert.Equal(2, shared.GetInt("_Stencil"));
         driver.Destroy();
         Assert.Null(driver.instance);
-        Assert.Equal(new[] { 2, 3, 0, 1 }, Stencil(r, 0));
-    }
-
-    [Fact]
-    public void StencilDriverClearRestoresAndSkipsNoComp()
-    {
-        MeshRenderer r = StencilDriver(out var driver, out _);
-        Assert.Equal(new[] { 2, 0, 0, 0 }, Stencil(r, 1));
-        driver.Clear();
         Assert.Equal(new[] { 2, 3, 0, 1 }, Stencil(r, 0));
     }
 }

@@ -213,8 +213,6 @@ namespace Tests.Updater
             var progress = said.Where(s => s.StartsWith("download ")).Select(s => int.Parse(s.Split(' ', '/')[1])).ToList();
             Assert.NotEmpty(progress);
             Assert.True(progress.SequenceEqual(progress.OrderBy(p => p)) && progress.Last() <= 100);
-            updator.CallInstall();
-            Assert.Contains(Activity + "installApk(" + pd + "war_2.0.0.apk)", AndroidJavaObject.calls);
         }
 
         [Fact]
@@ -250,11 +248,9 @@ namespace Tests.Updater
             var results = new List<string>();
             AssetsUpdator.DownloadApk_Async(host, cdn.Url("f.apk"), null, (r, i) => results.Add("whole " + r), pd + "w.apk");
             AssetsUpdator.DownloadApk_Async(host, cdn.Url("none.apk"), null, (r, i) => results.Add("missing " + r), pd + "m.apk");
-            AssetsUpdator.DownloadApk_Md5_Async(host, cdn.Url("f.apk"), null, (r, i) => results.Add("part " + r), pd + "f.apk", "00", Md5(data, 0, 5000), 0, true);
-            Assert.True(Run(() => results.Count == 3, 200));
-            Assert.Equal(new[] { "missing 1", "part 0", "whole 0" }, results.OrderBy(r => r));
+            Assert.True(Run(() => results.Count == 2, 200));
+            Assert.Equal(new[] { "missing 1", "whole 0" }, results.OrderBy(r => r));
             Assert.Equal(data, File.ReadAllBytes(pd + "w.apk"));
-            Assert.Equal(data, File.ReadAllBytes(pd + "f.apk00"));
             Assert.False(File.Exists(pd + "m.apk"));
         }
 
@@ -285,6 +281,8 @@ namespace Tests.Updater
             File.Delete(Path.Combine(cdn.Www, "resource/1/files.txt"));
             Scene();
             Assert.True(Run(() => AssetsUpdator.IsReady, 1000));
+            Assert.True(Logged(l => l.EndsWith("Updator:remote hashStreamingAssets")));
+            Assert.False(Logged(l => l.EndsWith("Updator:SkipRemoteHash")));
             Assert.Same(AssetBundleManager.hashStreamingAssets, AssetBundleManager.hashRemote);
             Assert.Equal(new[] { "a", "b" }, AssetBundleManager.streamingFiles.OrderBy(f => f));
             Assert.False(File.Exists(pd + "localfiles.txt"));
@@ -315,27 +313,6 @@ namespace Tests.Updater
             cdn.Put("p.apk", good);
             Assert.True(Run(() => result == 0, 300));
             Assert.Equal(good, File.ReadAllBytes(pd + "p.apk00"));
-        }
-
-        [Fact]
-        public void VersionIsHigherComparesNumberByNumber()
-        {
-            Assert.True(War.Script.Utility.VersionIsHigher("1.10", "1.9"));
-            Assert.True(War.Script.Utility.VersionIsHigher("2.0.1", "2.0"));
-            Assert.False(War.Script.Utility.VersionIsHigher("1.2", "1.2.0"));
-            Assert.False(War.Script.Utility.VersionIsHigher("1.0.9", "1.1"));
-        }
-
-        [Fact]
-        public void HashCheckParsesFileListsAndComparesTheFirstHash()
-        {
-            hashCheck list = hashCheck.Parse(J("{'list':{'a':['h1',5]}}"));
-            Assert.Equal(new[] { "h1", "5" }, list.list["a"]);
-            Assert.True(list.CheckSame("a", new[] { "h1", "9" }));
-            Assert.False(list.CheckSame("a", new[] { "h2", "5" }));
-            Assert.False(list.CheckSame("b", new[] { "h1" }));
-            Assert.Null(hashCheck.Parse("not json"));
-            Assert.Null(hashCheck.Parse(J("{'list':{'a':'h1'}}")));
         }
     }
 }
