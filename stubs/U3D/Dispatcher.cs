@@ -1,5 +1,5 @@
 // Stand-in for U3D.Threading.Dispatcher (a Unity threading plug-in): actions queued from any thread run on the
-// game thread in the Update of a hidden GameObject's Dispatcher; a new one is made once the old is destroyed.
+// game thread in the Update of a GameObject's Dispatcher; a new one is made once the old is destroyed.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -15,7 +15,6 @@ namespace U3D.Threading
         {
             if (instance != null) return;
             var go = new GameObject("[Dispatcher]");
-            go.hideFlags = HideFlags.HideAndDontSave;
             instance = go.AddComponent<Dispatcher>();
         }
 

@@ -12,13 +12,9 @@ namespace UnityEngine
         public static List<string> calls = new List<string>();
         readonly string className;
 
-        public AndroidJavaObject(string className, params object[] args) : this(className) { Log("<init>", args); }
-
         protected AndroidJavaObject(string className) { this.className = className; }
 
         public void Call(string methodName, params object[] args) { Log(methodName, args); }
-
-        public T Call<T>(string methodName, params object[] args) { Log(methodName, args); return Answer<T>(methodName); }
 
         public void CallStatic(string methodName, params object[] args) { Log(methodName, args); }
 

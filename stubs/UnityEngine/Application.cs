@@ -14,9 +14,9 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-    public enum SystemLanguage { Chinese = 6, English = 10, Japanese = 22, Korean = 23, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
+    public enum RuntimePlatform { WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
+    public enum SystemLanguage { Chinese = 6, English = 10, ChineseSimplified = 40, ChineseTraditional = 41 }
     public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
     public partial class Time
@@ -24,7 +24,6 @@ namespace UnityEngine
         static readonly Stopwatch clock = Stopwatch.StartNew();
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1;
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -43,12 +42,10 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static int targetFrameRate { get; set; } = -1;
-        public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
 
         internal static void Raise(string condition, string trace, LogType type)
         {
-            logMessageReceived?.Invoke(condition, trace, type);
             logMessageReceivedThreaded?.Invoke(condition, trace, type);
         }
     }
@@ -70,17 +67,13 @@ namespace UnityEngine
         public static void Log(object message) => Write(message, LogType.Log);
         public static void LogWarning(object message) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
-        public static void LogFormat(string format, params object[] args) => Write(string.Format(format, args), LogType.Log);
-        public static void LogErrorFormat(string format, params object[] args) => Write(string.Format(format, args), LogType.Error);
         public static void LogException(Exception e) => Write(e.GetType().Name + ": " + e.Message, LogType.Exception, e.StackTrace ?? "");
     }
 
     public partial class TextAsset : Object
     {
         readonly byte[] data;
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { data = bytes; }
-        public byte[] bytes => data;
         public string text => new StreamReader(new MemoryStream(data), Encoding.UTF8, true).ReadToEnd();
     }
 
@@ -92,19 +85,17 @@ namespace UnityEngine
         public static void Register(string path, Object asset) => registry[path] = asset;
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
 
-        // Registered assets first; else a text asset (.txt, .json, .bytes) from a Resources folder below dataPath.
+        // Registered assets first; else a text asset (.json) from a Resources folder below dataPath.
         public static Object Load(string path, Type type)
         {
             if (registry.TryGetValue(path, out var o) && o && type.IsInstanceOfType(o)) return o;
             if (!type.IsAssignableFrom(typeof(TextAsset)) || !Directory.Exists(Application.dataPath)) return null;
             foreach (var dir in Directory.GetDirectories(Application.dataPath, "Resources", SearchOption.AllDirectories))
-                foreach (var ext in new[] { ".txt", ".json", ".bytes" })
-                {
-                    var file = Path.Combine(dir, path + ext);
-                    if (File.Exists(file)) return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
-                }
+            {
+                var file = Path.Combine(dir, path + ".json");
+                if (File.Exists(file)) return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            }
             return null;
         }
     }
@@ -118,11 +109,8 @@ namespace UnityEngine
         static T Get<T>(string key, T def, JTokenType type) => Data[key] is JToken t && t.Type == type ? t.ToObject<T>() : def;
         static void Set(string key, JToken value) { Data[key] = value; Save(); }
 
-        public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue, JTokenType.Integer);
         public static float GetFloat(string key, float defaultValue = 0) => Get(key, defaultValue, JTokenType.Float);
         public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue, JTokenType.String);
-        public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, (double)value);
         public static void SetString(string key, string value) => Set(key, value);
 
         public static void Save()
@@ -136,7 +124,6 @@ namespace UnityEngine
     {
         static readonly JsonSerializerSettings fields = new JsonSerializerSettings { ContractResolver = new Fields() };
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, fields);
-        public static string ToJson(object obj, bool prettyPrint = false) => JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, fields);
 
         // Public fields only, as Unity's serializer (plus [SerializeField] ones).
         sealed class Fields : DefaultContractResolver
@@ -147,7 +134,7 @@ namespace UnityEngine
             protected override JsonProperty CreateProperty(MemberInfo m, MemberSerialization s)
             {
                 var p = base.CreateProperty(m, s);
-                p.Readable = p.Writable = true;
+                p.Writable = true;
                 return p;
             }
         }
@@ -158,17 +145,11 @@ namespace UnityEngine
 
     public partial class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception inner) : base(message, inner) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed partial class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed partial class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed partial class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed partial class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed partial class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed partial class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed partial class RequireComponent : Attribute { public RequireComponent(Type type) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed partial class DisallowMultipleComponent : Attribute { }
 }

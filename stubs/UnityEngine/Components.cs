@@ -1,5 +1,5 @@
 // Stand-in for Unity's built-in components and assets (the host engine is not rebuilt): Animator, AudioSource,
-// AudioClip, renderers, Mesh, Sprite, Material, Shader, MaterialPropertyBlock, ParticleSystem, AnimationClip and
+// AudioClip, renderers, Mesh, Material, Shader, MaterialPropertyBlock, ParticleSystem, AnimationClip and
 // textures. They keep the state the scripts set and read back; nothing is drawn or heard.
 using System;
 using System.Collections.Generic;
@@ -22,10 +22,7 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public bool isPlaying { get; private set; }
-        public float time { get; set; }
-        public bool mute { get; set; }
-        public bool loop { get; set; }
-        public void Play() { isPlaying = true; time = 0; }
+        public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
     }
 
@@ -41,19 +38,16 @@ namespace UnityEngine
         Material[] shared = new Material[0];
         [NonSerialized] Material[] own;
         Dictionary<string, object> block = new Dictionary<string, object>();
-        public bool enabled { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
 
         // Once the renderer's own copies exist they stand in the shared slots, as in Unity.
         public Material[] sharedMaterials { get => (Material[])(own ?? shared).Clone(); set { shared = (Material[])(value ?? new Material[0]).Clone(); own = null; } }
-        public Material sharedMaterial { get => sharedMaterials.FirstOrDefault(); set => sharedMaterials = new[] { value }; }
         public Material[] materials
         {
             get => (Material[])(own ?? (own = shared.Select(m => m ? new Material(m) : null).ToArray())).Clone();
             set => sharedMaterials = value;
         }
-        public Material material { get => materials.FirstOrDefault(); set => sharedMaterial = value; }
 
         public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.values.Clear(); foreach (var p in block) dest.values[p.Key] = p.Value; }
         public void SetPropertyBlock(MaterialPropertyBlock src) => block = new Dictionary<string, object>(src.values);
@@ -61,7 +55,6 @@ namespace UnityEngine
 
     public partial class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
 
@@ -86,14 +79,6 @@ namespace UnityEngine
             foreach (var v in verts) b.Encapsulate(v);
             bounds = b;
         }
-    }
-
-    public partial class Sprite : Object
-    {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot };
     }
 
     public partial class Texture : Object
@@ -123,12 +108,8 @@ namespace UnityEngine
         public Material(Material source) { name = source.name; shader = source.shader; props = new Dictionary<string, object>(source.props); }
         public bool HasProperty(string name) => props.ContainsKey(name);
         public float GetFloat(string name) => props.TryGetValue(name, out var v) && v is float f ? f : 0;
-        public void SetFloat(string name, float value) => props[name] = value;
         public int GetInt(string name) => (int)GetFloat(name);
         public void SetInt(string name, int value) => props[name] = (float)value;
-        public Color GetColor(string name) => props.TryGetValue(name, out var v) && v is Color c ? c : default;
-        public void SetColor(string name, Color value) => props[name] = value;
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
     }
 
     public sealed partial class MaterialPropertyBlock
@@ -137,11 +118,10 @@ namespace UnityEngine
         public void Clear() => values.Clear();
         public void SetFloat(string name, float value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0;
-        public void SetColor(string name, Color value) => values[name] = value;
     }
 
     // Only the clock of a system is kept: time moves while playing (looping or stopping at duration),
-    // Simulate moves it and leaves the system paused; particleCount is 0 until time runs, and after Clear.
+    // Simulate moves it and leaves the system paused; with no particles kept, Clear has nothing to do.
     public partial class ParticleSystem : Component
     {
         float duration = 5;
@@ -149,7 +129,6 @@ namespace UnityEngine
         [NonSerialized] bool paused;
         public bool isPlaying { get; private set; }
         public float time { get; set; }
-        public int particleCount { get; private set; }
         public MainModule main => new MainModule(this);
 
         public partial struct MainModule
@@ -169,7 +148,7 @@ namespace UnityEngine
         }
 
         public void Stop(bool withChildren = true) { foreach (var p in All(withChildren)) p.isPlaying = p.paused = false; }
-        public void Clear(bool withChildren = true) { foreach (var p in All(withChildren)) p.particleCount = 0; }
+        public void Clear(bool withChildren = true) { }
 
         public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true)
         {
@@ -185,7 +164,6 @@ namespace UnityEngine
         void Advance(float dt)
         {
             time += dt;
-            if (dt > 0) particleCount = 1;
             if (time < duration) return;
             if (loop && duration > 0) time %= duration;
             else { time = duration; isPlaying = false; }
@@ -194,12 +172,10 @@ namespace UnityEngine
         internal override void EngineFrame() { if (isPlaying) Advance(Time.deltaTime); }
     }
 
-    // Transform curves only: localPosition, localScale and localEulerAngles (m_LocalPosition, m_LocalScale,
-    // localEulerAnglesRaw too), on the target ("") or a child path below it.
+    // Transform curves only: localPosition and localScale, on the target ("").
     public partial class AnimationClip : Object
     {
         readonly List<KeyValuePair<string, KeyValuePair<string, AnimationCurve>>> curves = new List<KeyValuePair<string, KeyValuePair<string, AnimationCurve>>>();
-        public float length => curves.Select(c => c.Value.Value.keys).Where(k => k.Length > 0).Select(k => k[k.Length - 1].time).DefaultIfEmpty(0).Max();
 
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
         {
@@ -209,27 +185,20 @@ namespace UnityEngine
 
         public void SampleAnimation(GameObject go, float time)
         {
-            foreach (var g in curves.GroupBy(c => c.Key))
+            var t = go.transform;
+            Vector3 p = t.localPosition, s = t.localScale;
+            foreach (var c in curves.Where(c => c.Key == ""))
             {
-                var t = g.Key == "" ? go.transform : go.transform.Find(g.Key);
-                if (t == null) continue;
-                Vector3 p = t.localPosition, s = t.localScale, e = t.localEulerAngles;
-                bool turned = false;
-                foreach (var c in g)
-                {
-                    string prop = c.Value.Key.Replace("m_", "").ToLowerInvariant();
-                    int dot = prop.LastIndexOf('.');
-                    float v = c.Value.Value.Evaluate(time);
-                    string what = prop.Substring(0, Math.Max(dot, 0));
-                    char axis = prop[dot + 1];
-                    if (what == "localposition") Put(ref p, axis, v);
-                    else if (what == "localscale") Put(ref s, axis, v);
-                    else if (what.StartsWith("localeuler")) { Put(ref e, axis, v); turned = true; }
-                }
-                t.localPosition = p;
-                t.localScale = s;
-                if (turned) t.localRotation = Quaternion.Euler(e);
+                string prop = c.Value.Key.ToLowerInvariant();
+                int dot = prop.LastIndexOf('.');
+                float v = c.Value.Value.Evaluate(time);
+                string what = prop.Substring(0, Math.Max(dot, 0));
+                char axis = prop[dot + 1];
+                if (what == "localposition") Put(ref p, axis, v);
+                else if (what == "localscale") Put(ref s, axis, v);
             }
+            t.localPosition = p;
+            t.localScale = s;
         }
 
         static void Put(ref Vector3 v, char axis, float value)

@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop (the host engine is not rebuilt; a hook for the example and tests):
-// Step runs one frame - Start, Update, coroutines, Component.EngineFrame, LateUpdate, deferred Destroy.
+// Step runs one frame - Start, Update, coroutines, Component.EngineFrame, deferred Destroy.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +18,7 @@ namespace UnityEngine
 
         public static void Step(float dt = 1f / 30)
         {
-            Time.deltaTime = Time.unscaledDeltaTime = dt;
+            Time.deltaTime = dt;
             Time.time += dt;
             Time.frameCount++;
             var s = starts.ToArray();
@@ -31,7 +31,6 @@ namespace UnityEngine
             foreach (var c in live.ToArray())
                 if (Runs(c))
                     try { c.EngineFrame(); } catch (Exception e) { Debug.LogException(e); }
-            foreach (var mb in live.OfType<MonoBehaviour>().ToArray()) if (mb.started && Runs(mb)) mb.Call("LateUpdate");
             var due = pendingDestroy.Where(p => p.Value <= Time.time).ToArray();
             pendingDestroy.RemoveAll(p => p.Value <= Time.time);
             foreach (var p in due) Object.DestroyImmediate(p.Key);
@@ -59,7 +58,7 @@ namespace UnityEngine
             starts.Clear();
             coroutines.Clear();
             pendingDestroy.Clear();
-            Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0;
+            Time.time = Time.deltaTime = 0;
             Time.frameCount = 0;
             PlayerPrefs.cache = null;
             Resources.registry.Clear();

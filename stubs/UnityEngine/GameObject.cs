@@ -12,7 +12,6 @@ namespace UnityEngine
         internal readonly List<Component> comps = new List<Component>();
         internal bool activeSelfRaw = true;
         public int layer;
-        public string tag = "Untagged";
         public Transform transform { get; }
 
         public GameObject() : this("New Game Object") { }
@@ -25,7 +24,6 @@ namespace UnityEngine
             foreach (var t in components) AddComponent(t);
         }
 
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfRaw;
         public bool activeInHierarchy => !destroyed && activeSelfRaw && (transform.parent == null || transform.parent.go.activeInHierarchy);
 
@@ -48,14 +46,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => comps.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type t) => comps.FirstOrDefault(t.IsInstanceOfType);
-        public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent) { var c = t.go.GetComponent<T>(); if (c != null) return c; }
-            return default;
-        }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {

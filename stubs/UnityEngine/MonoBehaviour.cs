@@ -13,13 +13,9 @@ namespace UnityEngine
         [NonSerialized] internal GameObject go;
         public GameObject gameObject => go;
         public Transform transform => go.transform;
-        public string tag => go.tag;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type t) => go.GetComponent(t);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 
         // Called once per frame (after coroutines) while the object is active and, for a Behaviour, enabled.
         internal virtual void EngineFrame() { }
@@ -104,7 +100,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var c = new Coroutine { owner = this, root = routine };
+            var c = new Coroutine { owner = this };
             c.stack.Push(routine);
             EngineLoop.coroutines.Add(c);
             c.Step();
@@ -112,7 +108,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in EngineLoop.coroutines) if (c.owner == this && c.root == routine) c.done = true; }
         public void StopAllCoroutines() { foreach (var c in EngineLoop.coroutines) if (ReferenceEquals(c.owner, this)) c.done = true; }
     }
 
@@ -121,7 +116,6 @@ namespace UnityEngine
     public sealed partial class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float resumeAt;
@@ -136,7 +130,6 @@ namespace UnityEngine
                 case WaitForSeconds _: return Time.time >= resumeAt;
                 case CustomYieldInstruction c: return !c.keepWaiting;
                 case AsyncOperation a: return a.isDone;
-                case Coroutine c: return c.done;
                 default: return true;
             }
         }
@@ -153,7 +146,7 @@ namespace UnityEngine
                 if (done) return;
                 if (!moved) { stack.Pop(); done = stack.Count == 0; continue; }
                 wait = stack.Peek().Current;
-                if (wait is IEnumerator child && !(wait is CustomYieldInstruction)) { stack.Push(child); continue; }
+                if (wait is IEnumerator child) { stack.Push(child); continue; }
                 if (wait is WaitForSeconds w) resumeAt = Time.time + w.seconds;
                 return;
             }
@@ -166,14 +159,9 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-
-    public abstract partial class CustomYieldInstruction : IEnumerator
+    public abstract partial class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
     }
 
     public sealed partial class WaitUntil : CustomYieldInstruction
@@ -183,16 +171,8 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     public partial class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone => true;
-        public virtual float progress => isDone ? 1 : 0;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's web classes WWW and UnityWebRequest (the engine is not rebuilt): a real HTTP request
+// Stand-in for Unity's web classes WWW and UnityWebRequest (the engine is not rebuilt): a real HTTP GET
 // with the given headers (Range included), or a file read for file:// URLs and plain paths, done on a worker
 // thread; error is set when the request fails or answers a status of 400 or above.
 using System;
@@ -16,18 +16,17 @@ namespace UnityEngine
         internal volatile byte[] data;
         internal volatile string error;
         internal volatile bool done;
-        internal long responseCode;
         internal long received, length = -1;
         volatile WebRequest request;
 
-        internal WebFetch(string url, Dictionary<string, string> headers, byte[] postData, int timeoutSeconds)
+        internal WebFetch(string url, Dictionary<string, string> headers, int timeoutSeconds)
         {
-            ThreadPool.QueueUserWorkItem(_ => Run(url, headers, postData, timeoutSeconds));
+            ThreadPool.QueueUserWorkItem(_ => Run(url, headers, timeoutSeconds));
         }
 
         internal float progress { get { return done ? 1f : length > 0 ? (float)Interlocked.Read(ref received) / length : 0f; } }
 
-        void Run(string url, Dictionary<string, string> headers, byte[] postData, int timeoutSeconds)
+        void Run(string url, Dictionary<string, string> headers, int timeoutSeconds)
         {
             try
             {
@@ -35,7 +34,6 @@ namespace UnityEngine
                 {
                     data = File.ReadAllBytes(url.StartsWith("file://", StringComparison.Ordinal) ? Uri.UnescapeDataString(url.Substring(7)) : url);
                     received = length = data.Length;
-                    responseCode = 200;
                     return;
                 }
                 var http = (HttpWebRequest)WebRequest.Create(url);
@@ -45,15 +43,8 @@ namespace UnityEngine
                 if (headers != null)
                     foreach (var kv in headers)
                         SetHeader(http, kv.Key, kv.Value);
-                if (postData != null)
-                {
-                    http.Method = "POST";
-                    using (Stream body = http.GetRequestStream())
-                        body.Write(postData, 0, postData.Length);
-                }
                 using (var response = (HttpWebResponse)http.GetResponse())
                 {
-                    responseCode = (long)response.StatusCode;
                     length = response.ContentLength;
                     var buffer = new MemoryStream();
                     using (Stream stream = response.GetResponseStream())
@@ -71,7 +62,6 @@ namespace UnityEngine
             }
             catch (WebException e) when (e.Response is HttpWebResponse r)
             {
-                responseCode = (long)r.StatusCode;
                 error = (int)r.StatusCode + " " + r.StatusDescription;
             }
             catch (Exception e)
@@ -114,7 +104,7 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            fetch = new WebFetch(url, headers, postData, 0);
+            fetch = new WebFetch(url, headers, 0);
         }
 
         public string url { get; }
@@ -147,14 +137,12 @@ namespace UnityEngine.Networking
     {
         internal UnityWebRequest owner;
         public byte[] data { get { return owner.fetch != null && owner.fetch.done ? owner.fetch.data : null; } }
-        public string text { get { return data == null ? null : System.Text.Encoding.UTF8.GetString(data); } }
     }
 
     public partial class UnityWebRequestAsyncOperation : AsyncOperation
     {
         internal UnityWebRequest request;
         public override bool isDone { get { return request.isDone; } }
-        public override float progress { get { return request.fetch == null ? 0f : request.fetch.progress; } }
     }
 
     public partial class UnityWebRequest : IDisposable
@@ -170,11 +158,10 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; }
         public bool isDone { get { return fetch != null && fetch.done; } }
         public string error { get { return isDone ? fetch.error : null; } }
-        public long responseCode { get { return isDone ? fetch.responseCode : 0; } }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            fetch = new WebFetch(url, null, null, timeout);
+            fetch = new WebFetch(url, null, timeout);
             return new UnityWebRequestAsyncOperation { request = this };
         }
 

@@ -11,15 +11,12 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
-
     public partial class Object
     {
         static int lastId;
         [NonSerialized] readonly int id = Interlocked.Increment(ref lastId);
         [NonSerialized] internal bool destroyed;
         [NonSerialized] string objName = "";
-        public HideFlags hideFlags { get; set; }
 
         public string name
         {
@@ -29,7 +26,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => id;
         public override bool Equals(object o) => (o == null || o is Object) && this == (Object)o;
-        public override string ToString() => name + " (" + GetType().FullName + ")";
 
         static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
         public static implicit operator bool(Object o) => Alive(o);
@@ -43,7 +39,6 @@ namespace UnityEngine
             if (!obj) return;
             if (obj is GameObject g) g.Kill(g.activeInHierarchy, true);
             else if (obj is Component c && !(c is Transform)) c.Kill(c.go.activeInHierarchy, true);
-            else if (!(obj is Component)) obj.destroyed = true;
         }
 
         public static void DontDestroyOnLoad(Object target) { }
@@ -58,28 +53,20 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject srcGo = original as GameObject ?? (original as Component)?.go;
-            if (srcGo == null)
-            {
-                if (original is Material m) return (T)(Object)new Material(m);
-                var c = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, c, new Dictionary<object, object>(RefEq.Instance));
-                c.name = original.name + "(Clone)";
-                return (T)c;
-            }
+            var srcGo = (GameObject)(Object)original;
             var map = new Dictionary<object, object>(RefEq.Instance);
             var copy = Shell(srcGo, map);
             copy.name = srcGo.name + "(Clone)";
             foreach (var pair in map.ToArray()) if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map);
             copy.transform.SetParent(parent, false);
             if (copy.activeInHierarchy) copy.Propagate(true);
-            return original is GameObject ? (T)(Object)copy : (T)map[original];
+            return (T)(Object)copy;
         }
 
         // New GameObjects (inactive until the fields are in) with components of the same types, no magic yet.
         static GameObject Shell(GameObject src, Dictionary<object, object> map)
         {
-            var g = new GameObject(src.name) { activeSelfRaw = false, layer = src.layer, tag = src.tag };
+            var g = new GameObject(src.name) { activeSelfRaw = false, layer = src.layer };
             map[src] = g;
             map[src.transform] = g.transform;
             foreach (var c in src.comps) if (!(c is Transform) && c) map[c] = g.AddRaw(c.GetType());

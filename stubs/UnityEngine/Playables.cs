@@ -2,7 +2,6 @@
 // behaviour, a local time and a duration; ScriptPlayable copies its template as Unity's serializer
 // would; PlayableDirector builds its asset's graph on Play and advances it once per frame.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -73,8 +72,8 @@ namespace UnityEngine.Playables
 
     // Copies an object as Unity's serializer would: a new instance (field initialisers run), then each
     // serialized field (public or [SerializeField], not [NonSerialized] or readonly, of a serializable
-    // type): Object references kept, [Serializable] classes/structs, arrays and Lists copied deeply,
-    // nulls (AnimationCurve, string, class, list) replaced by empty values.
+    // type): Object references kept, [Serializable] classes/structs copied deeply, nulls (AnimationCurve,
+    // string, class) replaced by empty values. Arrays and lists are not copied.
     internal static partial class SerializedCopy
     {
         internal static object Copy(object src, Type t, int depth)
@@ -83,21 +82,6 @@ namespace UnityEngine.Playables
             if (t.IsPrimitive || t.IsEnum || typeof(Object).IsAssignableFrom(t) || t.IsValueType && t.Assembly == typeof(Object).Assembly)
                 return src;
             if (t == typeof(AnimationCurve)) return src == null ? new AnimationCurve() : new AnimationCurve(((AnimationCurve)src).keys);
-            if (t.IsArray)
-            {
-                var e = t.GetElementType();
-                var a = (Array)src;
-                var r = Array.CreateInstance(e, a?.Length ?? 0);
-                for (int i = 0; i < r.Length; i++) r.SetValue(Copy(a.GetValue(i), e, depth + 1), i);
-                return r;
-            }
-            if (IsList(t))
-            {
-                var e = t.GetGenericArguments()[0];
-                var r = (IList)Activator.CreateInstance(t);
-                if (src != null) foreach (var x in (IList)src) r.Add(Copy(x, e, depth + 1));
-                return r;
-            }
             if (depth > 10) return null;
             var o = Activator.CreateInstance(t);
             if (src == null) return o;
@@ -108,15 +92,11 @@ namespace UnityEngine.Playables
             return o;
         }
 
-        static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
-
         static bool Serializable(Type t)
         {
-            if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
-            if (IsList(t)) return Serializable(t.GetGenericArguments()[0]);
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(AnimationCurve)
                 || typeof(Object).IsAssignableFrom(t) || t.IsValueType && t.Assembly == typeof(Object).Assembly
-                || t.IsSerializable && !t.IsAbstract && !t.IsGenericType && t != typeof(object) && !typeof(Delegate).IsAssignableFrom(t);
+                || t.IsSerializable && !t.IsAbstract && !t.IsArray && !t.IsGenericType && t != typeof(object) && !typeof(Delegate).IsAssignableFrom(t);
         }
     }
 
@@ -148,11 +128,10 @@ namespace UnityEngine.Playables
         public Object GetGenericBinding(Object key) => bindings.TryGetValue(key, out var v) ? v : null;
 
         // Builds the graph (every behaviour gets OnGraphStart; an exception there leaves no graph) and
-        // evaluates the current time at once; on a paused graph it resumes.
+        // evaluates the current time at once; a playing graph is left as it is.
         public void Play()
         {
-            if (graph.nodes != null) { state = PlayState.Playing; return; }
-            if (playableAsset == null) return;
+            if (graph.nodes != null || playableAsset == null) return;
             var g = new PlayableGraph { nodes = new List<PlayableNode>() };
             root = playableAsset.CreatePlayable(g, gameObject);
             for (int i = 0; i < g.nodes.Count; i++) g.nodes[i].behaviour.OnGraphStart(g.nodes[i].AsPlayable());
@@ -160,8 +139,6 @@ namespace UnityEngine.Playables
             state = PlayState.Playing;
             Evaluate(0);
         }
-
-        public void Pause() => state = PlayState.Paused;
 
         // Drops the graph: every behaviour gets OnGraphStop, the state is Paused and time returns to 0.
         public void Stop()

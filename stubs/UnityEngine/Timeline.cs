@@ -10,7 +10,7 @@ using UnityEngine.Playables;
 namespace UnityEngine.Timeline
 {
     [Flags]
-    public enum ClipCaps { None = 0, Looping = 1, Extrapolation = 2, ClipIn = 4, SpeedMultiplier = 8, Blending = 16, All = 31 }
+    public enum ClipCaps { None = 0, Blending = 16 }
 
     public interface ITimelineClipAsset { ClipCaps clipCaps { get; } }
 
@@ -23,14 +23,11 @@ namespace UnityEngine.Timeline
         public double start, duration, timeScale = 1;
         public double end => start + duration;
         public Object asset;
-        public string displayName;
     }
 
     public partial class TimelineAsset : PlayableAsset
     {
         readonly List<TrackAsset> tracks = new List<TrackAsset>();
-
-        public T CreateTrack<T>(string name) where T : TrackAsset, new() => CreateTrack<T>(null, name);
 
         // The stand-in keeps every track in one list; the parent is not kept.
         public T CreateTrack<T>(TrackAsset parent, string name) where T : TrackAsset, new()
@@ -127,7 +124,7 @@ namespace UnityEngine.Timeline
 
         internal TimelineClip AddClip(PlayableAsset asset)
         {
-            var c = new TimelineClip { start = clips.Count == 0 ? 0 : clips.Max(x => x.end), duration = asset.duration, asset = asset, displayName = asset.GetType().Name };
+            var c = new TimelineClip { start = clips.Count == 0 ? 0 : clips.Max(x => x.end), duration = asset.duration, asset = asset };
             clips.Add(c);
             return c;
         }

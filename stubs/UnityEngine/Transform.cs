@@ -16,9 +16,7 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
-        public Transform parent { get => parentRaw; set => SetParent(value); }
-        public Transform root => parentRaw == null ? this : parentRaw.root;
+        public Transform parent => parentRaw;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
@@ -38,13 +36,11 @@ namespace UnityEngine
             set => lr = parentRaw == null ? value : Quaternion.Inverse(parentRaw.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 lossyScale => parentRaw == null ? ls : Vector3.Scale(parentRaw.lossyScale, ls);
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         // With worldPositionStays the world position and rotation are kept and the scale follows lossyScale.
         public void SetParent(Transform p, bool worldPositionStays)

@@ -4,9 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine.UI
 {
-    public abstract partial class Graphic : Behaviour { public Color color { get; set; } = Color.white; }
+    public abstract partial class Graphic : Behaviour { }
     public partial class RawImage : Graphic { public Texture texture { get; set; } }
-    public partial class Image : Graphic { public Sprite sprite { get; set; } }
     public partial class Text : Graphic { public string text { get; set; } = ""; }
 }
 
