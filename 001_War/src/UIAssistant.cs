@@ -4,7 +4,8 @@
  * raises PlayBegin, polls the director every frame until it stops playing, and raises PlayEnd.
  * Tracks are bound to the node, its card animator, the audio source or the director's transform,
  * and some handlers also branch on the track's binding stamp or write fields on the track. Stop
- * cancels the coroutine first, so a stopped run never raises PlayEnd.
+ * cancels the coroutine first, so a stopped run never raises PlayEnd; Play cancels an earlier run's
+ * coroutine the same way, so only the latest run raises PlayEnd.
  */
 using UnityEngine;
 using UnityEngine.Timeline;
@@ -55,6 +56,10 @@ public class UIAssistant : MonoBehaviour
 
     public void Play(TimelineAsset timeline)
     {
+        if (routine != null)
+        {
+            StopCoroutine(routine);
+        }
         director.playableAsset = timeline;
         Bind(director, timeline);
         // Binding comes first because the director builds its graph in Play, and that is when

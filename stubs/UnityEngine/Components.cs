@@ -172,7 +172,7 @@ namespace UnityEngine
         internal override void EngineFrame() { if (isPlaying) Advance(Time.deltaTime); }
     }
 
-    // Transform curves only: localPosition and localScale, on the target ("").
+    // Transform curves only: localPosition and localScale, on the target (""); a destroyed target throws, as in Unity.
     public partial class AnimationClip : Object
     {
         readonly List<KeyValuePair<string, KeyValuePair<string, AnimationCurve>>> curves = new List<KeyValuePair<string, KeyValuePair<string, AnimationCurve>>>();
@@ -185,6 +185,7 @@ namespace UnityEngine
 
         public void SampleAnimation(GameObject go, float time)
         {
+            if (!go) throw new NullReferenceException("SampleAnimation on a destroyed GameObject");
             var t = go.transform;
             Vector3 p = t.localPosition, s = t.localScale;
             foreach (var c in curves.Where(c => c.Key == ""))

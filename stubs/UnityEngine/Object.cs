@@ -41,7 +41,8 @@ namespace UnityEngine
             else if (obj is Component c && !(c is Transform)) c.Kill(c.go.activeInHierarchy, true);
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
+        // Nothing is unloaded here; a missing target is refused.
+        public static void DontDestroyOnLoad(Object target) { if (!target) throw new ArgumentNullException(nameof(target)); }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object =>

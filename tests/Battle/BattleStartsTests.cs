@@ -79,6 +79,7 @@ public class BattleStartsTests
         var color = Track<SpriteColorTrack>(a, 1);
         color.bindingStamp = TrackBindingStamp.specify;
         FlashClip flash = FlashClipOf(Track<FlashTrack>(a, 1));
+        var spawn = Track<ParticleSpawnTrack>(a, 1);
         s.player.Play(a);
         Assert.All(muting, t => Assert.True(t.muted));
         EngineLoop.Step();
@@ -89,6 +90,7 @@ public class BattleStartsTests
         Assert.Null(move.dest);
         Assert.Null(move.targetPosSet);
         Assert.Same(s.nodes[0], Bound(color));
+        Assert.Same(s.player.roles[1].roleGO.transform, Bound(spawn));
         Assert.Null(flash.nodes);
         a.targets.Add(new List<uint> { 2 });
         s.player.Play(a);
@@ -189,10 +191,12 @@ public class BattleStartsTests
     {
         var ui = Panel(out TimelineAsset tl, out List<string> events);
         ui.Play(tl);
+        s.Go(0.25);
+        ui.Play(tl);
         s.Go(0.5);
         ui.Stop();
         EngineLoop.RunFrames(40);
-        Assert.Equal(new[] { "PlayBegin" }, events);
+        Assert.Equal(new[] { "PlayBegin", "PlayBegin" }, events);
         Assert.NotEqual(PlayState.Playing, s.director.state);
         Assert.Null(s.director.playableAsset);
     }

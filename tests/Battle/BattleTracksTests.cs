@@ -467,6 +467,23 @@ public class BattleTracksTests
         Assert.Equal(Vector3.one, node.transform.localScale);
     }
 
+    // The playhead moves back into a clip that has ended while the graph still plays.
+    [Fact]
+    public void TransformAnimationPlaysAgainInTheSameGraph()
+    {
+        var a = s.Action(0, 3);
+        Clip<TransformAnimationTrack, TransformAnimationClip>(a.skill, out _).template.clip = Offset();
+        Clip<ShrinkTrack, ShrinkClip>(a.skill, out _, 0, 2);
+        Vector3 start = s.nodes[0].transform.localPosition;
+        s.player.Play(a);
+        s.Go(1.2);
+        EngineLoop.Step();
+        Assert.Equal(start, s.nodes[0].transform.localPosition);
+        s.director.time = 0.4;
+        s.Go(0.5);
+        Near(start + new Vector3(0.3f, 0.5f, 0), s.nodes[0].transform.localPosition);
+    }
+
     [Fact]
     public void TransformAnimationFacingDown()
     {

@@ -146,6 +146,17 @@ namespace Tests.Updater
             Assert.False(AssetsUpdator.IsReady);
         }
 
+        // Every round of asking for update.json fails (about 20 s): Load ends, Start retries and completes once it answers.
+        [Fact]
+        public void UnansweredUpdateJsonEndsTheLoadAndStartRetries()
+        {
+            Streaming();
+            Scene();
+            Assert.True(Run(() => { lock (logs) return logs.Count(l => l.EndsWith("Updator:StartCheckLoad")) == 2; }, 30000));
+            Remote(1);
+            Assert.True(Run(() => AssetsUpdator.IsReady));
+        }
+
         void Reviewing(string servers)
         {
             Streaming(",'reviewing_version':5");
@@ -155,14 +166,19 @@ namespace Tests.Updater
             Scene();
         }
 
-        [Fact]
-        public void ReviewingBuildReadsTheServerListRunsTheConnectTestAndCompletes()
+        // Without a ConnectTest object in the scene the test is skipped and the update completes.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ReviewingBuildReadsTheServerListRunsTheConnectTestAndCompletes(bool connectTestInScene)
         {
             string ip = cdn.Url("update.json"), domain = cdn.Url("resource/2/files.txt");
             Reviewing("{'server_list':[{'server_id':7,'server_name':'S7','is_new':true,'is_repaired':true,'region_id':2,"
                 + $"'tcp_ip_port':['127.0.0.1:1'],'udp_ip_port':['127.0.0.1:2']}}],'connect_test':[{{'ip':['{ip}'],'domain':['{domain}']}}]}}");
-            Assert.True(Run(() => AssetsUpdator.IsReady && Logged(l => l.StartsWith("ConnectTest " + ip + " answered"))
-                && Logged(l => l.StartsWith("ConnectTest " + domain + " answered"))));
+            if (!connectTestInScene)
+                UnityEngine.Object.DestroyImmediate(GameObject.Find("ConnectTest"));
+            Assert.True(Run(() => AssetsUpdator.IsReady && (!connectTestInScene || Logged(l => l.StartsWith("ConnectTest " + ip + " answered"))
+                && Logged(l => l.StartsWith("ConnectTest " + domain + " answered")))));
             Assert.Equal(new[] { "status LoadingLocalVersionInfo", "status UpdateServerInfo", "completed" }, said);
             Assert.True(AssetsUpdator.s_IsReviewing);
             ServerAddress tcp = ServerInfo.Instance.tcp.Values.Single(), udp = ServerInfo.Instance.udp.Values.Single();

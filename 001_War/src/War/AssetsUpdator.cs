@@ -365,7 +365,7 @@ namespace War
 
             TrackEvent("update_config_start", new Dictionary<string, object>(), JsonModule.Only);
 
-            while (UpdateConfig == null) yield return null;
+            while (UpdateConfig == null && !http.finish) yield return null;
         }
 
         public static int GetFileVer(string files_url)
@@ -1016,7 +1016,7 @@ namespace War
             string range = string.Format("bytes={0:D}-{1:D}", partIndex * _6M, (partIndex + 1) * _6M - 1);
             if (isTail)
             {
-                Regex.Replace(range, @"-[0-9]+", "-");
+                range = Regex.Replace(range, @"-[0-9]+", "-");
             }
             Dictionary<string, string> dic = new Dictionary<string, string> { { "Range", range } };
 
@@ -1512,9 +1512,9 @@ namespace War
         void StartConnectTest(string url1, string url2)
         {
             GameObject go = GameObject.Find("/ConnectTest");
-            DontDestroyOnLoad(go);
             if (!go.IsNull())
             {
+                DontDestroyOnLoad(go);
                 ConnectTest sr = go.GetComponent<ConnectTest>();
                 if (!sr.IsNull())
                 {

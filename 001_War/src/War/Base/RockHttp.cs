@@ -13,7 +13,8 @@ namespace War.Base
     }
 
     // Asks a set of URLs on a worker thread, round after round (at most timeout rounds) until the callback sets
-    // finish; the callback gets this object, on that thread, after each answer kept in Cache.
+    // finish; the callback gets this object, on that thread, after each answer kept in Cache. Once the rounds
+    // run out, finish is set too, so a caller waiting on it stops.
     public class RockHttp
     {
         public int timeout;
@@ -64,6 +65,7 @@ namespace War.Base
                         return;
                 }
             }
+            finish = true;
         }
     }
 }

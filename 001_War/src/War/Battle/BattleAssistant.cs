@@ -152,8 +152,8 @@ namespace War.Battle
 			ParticleSpawnTrack at = (ParticleSpawnTrack)binding.sourceObject;
 			Role src = action.role;
 			BattlePlayer player = src.player;
-			// Requires at.segment < action.targets.Count; the indexer throws otherwise.
-			List<uint> targetList = action.targets[at.segment];
+			// An out-of-range segment has no targets.
+			List<uint> targetList = at.segment < action.targets.Count ? action.targets[at.segment] : new List<uint>();
 
 			Transform bound = null;
 			// none and source bind the caster transform. With specify, several targets fill
