@@ -22,6 +22,12 @@ public class SdkTests
         typeof(Q1SDK).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Calls.Clear();
         var config = JsonUtility.FromJson<Q1SDK.JsonInfo>(File.ReadAllText(Path.Combine(Application.dataPath, "Resources", "game_config.json")));
+        // Without game_config the first use gives no instance, and the next use starts again.
+        string dataPath = Application.dataPath;
+        Application.dataPath = Application.persistentDataPath;
+        Assert.Null(Q1SDK.Instance);
+        Application.dataPath = dataPath;
+        Calls.Clear();
 
         IQ1SDK sdk = Q1SDK.Instance;
 
@@ -29,6 +35,7 @@ public class SdkTests
         Assert.Same(sdk, Q1SDK.Instance);
         Assert.Contains("[Android] com.q1.sdk.Q1SDK.init()", Calls);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<Q1Helper>());
+        Assert.Equal("[Android] com.q1.sdk.Q1SDK.setDebug(" + config.ENABLE_Q1_DEBUG_MODE.ToString().ToLowerInvariant() + ")", Calls.Last(c => c.Contains(".setDebug(")));
         bool thinkingData = config.CHANNEL_ID == 2118002 || config.CHANNEL_ID == 2118003;
         Assert.Equal(thinkingData, Calls.Any(c => c.Contains(".initThinkingData(")));
         Assert.Equal("[Android] com.q1.sdk.Q1SDK.userSetOnce({\"first_pid\":" + config.CHANNEL_ID

@@ -17,7 +17,8 @@ namespace WELVOBEX
 
 		/// <summary>
 		/// Initialization happens lazily on first access without a lock. It calls Resources.Load
-		/// and creates a GameObject, so the first access belongs on Unity's main thread.
+		/// and creates a GameObject, so the first access belongs on Unity's main thread. A setup
+		/// step that throws leaves no instance, so the next access starts again.
 		/// </summary>
 		public static IQ1SDK Instance {
 			get {
@@ -31,16 +32,16 @@ namespace WELVOBEX
                         {
                             instance.SetDebug(debug);
                             // Config, helper and analytics setup run only when Init returns true.
-                            // The instance is returned either way.
+                            // The instance is returned either way unless a step throws.
                             init = instance.Init();
                             if (init)
                             {
                                 // A missing game_config asset throws here and is caught below, so
-                                // the later steps are skipped. The instance is already set, so
-                                // later accesses never retry.
+                                // the later steps are skipped until a later access retries.
                                 string data = Resources.Load<TextAsset>("game_config").text;
                                 JsonInfo json_info = JsonUtility.FromJson<JsonInfo>(data);
                                 debug = json_info.ENABLE_Q1_DEBUG_MODE;
+                                instance.SetDebug(debug);
 
                                 Q1Helper.CreateObject();
 
@@ -68,6 +69,7 @@ namespace WELVOBEX
                         catch (Exception e)
                         {
                             Debug.Log("WELVOBEX Init Exception: " + e.Message);
+                            instance = null;
                         }
                     }
                 }
