@@ -3,8 +3,9 @@
  * offset, rotation and scale onto a battle actor node and the node's mask and HUD overlays.
  * OnGraphStart saves each target's local transform as a baseline and creates the scratch object.
  * ProcessFrame rebuilds every target from that baseline plus the sampled values, so effects never
- * pile up across frames, and makes the scratch object again when the clip plays after a CleanUp. CleanUp runs from a final playback pause or from OnGraphStop; it writes
- * the baselines back and destroys the scratch object. Every step is skipped while node is missing.
+ * pile up across frames, and makes the scratch object again when the clip plays after a CleanUp.
+ * CleanUp runs from a final playback pause or from OnGraphStop; it writes the baselines back and
+ * destroys the scratch object. Every step is skipped while node is missing.
  */
 using System;
 using UnityEngine;
@@ -68,12 +69,12 @@ class TransformAnimationBehaviour : PlayableBehaviour
     {
         if (node && node.card)
         {
-            // Sampling at the clip's local time writes absolute curve values into the dummy, and
-            // these are then applied as offsets from the saved snapshots.
             if (dummy == null)
             {
                 dummy = new GameObject("TransformAnimationDummy");
             }
+            // Sampling at the clip's local time writes absolute curve values into the dummy, and
+            // these are then applied as offsets from the saved snapshots.
             clip.SampleAnimation(dummy, (float)playable.GetTime());
 
             ApplyAnimation(node.transform, ref node_shot, dummy.transform);
