@@ -110,8 +110,7 @@ namespace War.Battle
 			BindingAudioTrack(director, binding, action);
 			AudioExTrack at = binding.sourceObject as AudioExTrack;
 			// The mute flag is stored on the track asset, so it is recomputed on every bind.
-			bool b = action.IsTrackValid(at.segment);
-			at.muted = !b;
+			at.muted = !action.IsTrackValid(at.segment);
 		}
 
 		private void BindingAnimationSpeedTrack(PlayableDirector director, PlayableBinding binding, EpisodeAction action)
@@ -125,8 +124,7 @@ namespace War.Battle
 
 			// This track gets the action itself rather than a scene binding.
 			track.bindEpisode = action;
-			bool b = action.IsTrackValid(track.segment);
-			track.muted = !b;
+			track.muted = !action.IsTrackValid(track.segment);
 		}
 
 		private void BindingAnimationTriggerTrack(PlayableDirector director, PlayableBinding binding, EpisodeAction action)
@@ -142,8 +140,7 @@ namespace War.Battle
 			AnimationTriggerTrack at = binding.sourceObject as AnimationTriggerTrack;
 
 
-			bool b = action.IsTrackValid(at.segment);
-			at.muted = !b;
+			at.muted = !action.IsTrackValid(at.segment);
 
 		}
 
@@ -218,7 +215,6 @@ namespace War.Battle
 			CrazingTrack at = (CrazingTrack)binding.sourceObject;
 
 			Role src = action.role;
-			BattlePlayer player = src.player;
 			
 			at.source = action.role.node;
 
@@ -267,8 +263,7 @@ namespace War.Battle
 				}
 				
 				
-				bool b = action.IsTrackValid(at.segment);
-				at.muted = !b;
+				at.muted = !action.IsTrackValid(at.segment);
 			}
 
 			Transform go = src.GetRoleTransform();
@@ -331,7 +326,6 @@ namespace War.Battle
 
         private void BindingShrinkTrack(PlayableDirector director, PlayableBinding binding, EpisodeAction action)
         {
-            ShrinkTrack at = (ShrinkTrack)binding.sourceObject;
             director.SetGenericBinding(binding.sourceObject, action.role.node);
         }
             
@@ -374,29 +368,21 @@ namespace War.Battle
 
 		private void BindingGraynessTrack(PlayableDirector director, PlayableBinding binding, EpisodeAction action)
 		{
-			GraynessTrack at = (GraynessTrack)binding.sourceObject;
-
 			director.SetGenericBinding(binding.sourceObject, action.role.node);
 		}
 
 		private void BindingJumpoutTrack(PlayableDirector director, PlayableBinding binding, EpisodeAction action)
 		{
-			JumpoutTrack at = (JumpoutTrack)binding.sourceObject;
-
 			director.SetGenericBinding(binding.sourceObject, action.role.node);
 		}
 
 		private void BindingCardDissolveTrack(PlayableDirector director, PlayableBinding binding, EpisodeAction action)
 		{
-			CardDissolveTrack at = (CardDissolveTrack)binding.sourceObject;
-
 			director.SetGenericBinding(binding.sourceObject, action.role.node);
 		}
 
 		private void BindingCameraShakeTrack(PlayableDirector director, PlayableBinding binding, EpisodeAction action)
 		{
-			CameraShakeTrack at = (CameraShakeTrack)binding.sourceObject;
-
 			// Shakes play on the Animator of player.hub. CameraShakeTrack passes it on to its
 			// clips when the mixer is built.
 			director.SetGenericBinding(binding.sourceObject, action.player.hub.GetComponent<Animator>());
@@ -404,15 +390,11 @@ namespace War.Battle
 
 		private void BindingTransformAnimationTrack(PlayableDirector director, PlayableBinding binding, EpisodeAction action)
 		{
-			TransformAnimationTrack at = (TransformAnimationTrack)binding.sourceObject;
-
 			director.SetGenericBinding(binding.sourceObject, action.role.node);
 		}
 
 		private void BindingHudTrack(PlayableDirector director, PlayableBinding binding, EpisodeAction action)
 		{
-			HudTrack at = (HudTrack)binding.sourceObject;
-
 			director.SetGenericBinding(binding.sourceObject, action.role.node);
 		}
 	}
