@@ -24,9 +24,9 @@ public class AnimationTriggerClip : PlayableAsset, ITimelineClipAsset
 	public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
 	{
 		var playable = ScriptPlayable<AnimationTriggerBehaviour>.Create(graph, template);
-		AnimationTriggerBehaviour cameraShakeBehaviour = playable.GetBehaviour();
+		AnimationTriggerBehaviour behaviour = playable.GetBehaviour();
 
-		cameraShakeBehaviour.animator = animator;
+		behaviour.animator = animator;
 
 		return playable;
 	}

@@ -22,10 +22,10 @@ public class AnimationTriggerTrack : TrackAsset
 
 		foreach (var clip in GetClips())
 		{
-			AnimationTriggerClip shakeClip = clip.asset as AnimationTriggerClip;
-			if (shakeClip && animator)
+			AnimationTriggerClip triggerClip = clip.asset as AnimationTriggerClip;
+			if (triggerClip && animator)
 			{
-				shakeClip.animator = animator;
+				triggerClip.animator = animator;
 			}
 		}
 

@@ -22,11 +22,11 @@ public class ParticleSpawnTrack : TrackAsset
         PlayableDirector playableDirector = go.GetComponent<PlayableDirector>();
         // If the owner has no PlayableDirector this throws; an unbound track with no parents leaves
         // the clips' parent fields untouched.
-        Transform track = playableDirector.GetGenericBinding(this) as Transform;
+        Transform parent = playableDirector.GetGenericBinding(this) as Transform;
         foreach (var clip in GetClips()) {
             ParticleSpawnClip asset = clip.asset as ParticleSpawnClip;
-            if (asset && (track || parents.Count > 0)) {
-                asset.parent = track;
+            if (asset && (parent || parents.Count > 0)) {
+                asset.parent = parent;
                 // Every clip gets this same list instance, not a copy, so each Transform in it at
                 // graph start gets an effect from every clip.
                 asset.parents = parents;

@@ -17,9 +17,7 @@ public class SkillEditHelper : MonoBehaviour
 	/// attackerPos and defenderPos index BattleActorManager.nodeList; a value outside the list
 	/// throws in Load.
 	/// </summary>
-	public int
-
-		attackerPos;
+	public int attackerPos;
 
 	public int defenderPos = 6;
 
@@ -42,7 +40,7 @@ public class SkillEditHelper : MonoBehaviour
 
 	private Role source;
 
-	private War.Battle.Role dest;
+	private Role dest;
 
 	private EpisodeAction action;
 

@@ -23,13 +23,13 @@ public class SpriteColorTrack : TrackAsset
     public override Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount)
     {
         PlayableDirector playableDirector = go.GetComponent<PlayableDirector>();
-        var                 track             = playableDirector.GetGenericBinding(this) as BattleActorNode;
+        var                 node              = playableDirector.GetGenericBinding(this) as BattleActorNode;
         foreach (var clip in GetClips()) {
             SpriteColorClip asset = clip.asset as SpriteColorClip;
             if (asset) {
                 // Unlike the particle track, the node is written even when the track is unbound,
                 // so clips then get null and their behaviours skip their work.
-                asset.node = track;
+                asset.node = node;
                 asset.mask = mask;
             }
         }

@@ -23,8 +23,8 @@ public class TransformAnimationTrack : TrackAsset
     {
         // The node comes from this track's binding on the graph owner's PlayableDirector; a
         // missing or non-node binding yields null, and the behaviours then skip all work.
-        var playable = go.GetComponent<PlayableDirector>();
-        var node = playable.GetGenericBinding(this) as BattleActorNode;
+        var director = go.GetComponent<PlayableDirector>();
+        var node = director.GetGenericBinding(this) as BattleActorNode;
         foreach (var clip in this.GetClips())
         {
             var asset = clip.asset as TransformAnimationClip;
