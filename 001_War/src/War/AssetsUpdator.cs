@@ -844,12 +844,10 @@ namespace War
             object patchSize = null;
             foreach (var kv in versionPatchJson)
             {
-                hashCheck hashCheck = null;
-                List<object> patchList = null;
                 Dictionary<string, object> patchInfo = (Dictionary<string, object>)Json.Deserialize(kv.Value);
-                patchList = (List<object>)patchInfo["patch_list"];
+                List<object> patchList = (List<object>)patchInfo["patch_list"];
                 patchSize = patchInfo["total_size"];
-                hashCheck = hashCheck.Parse(kv.Value);
+                hashCheck hashCheck = hashCheck.Parse(kv.Value);
 
                 Log(AssetsSync.ToJson(hashCheck));
 
@@ -1012,7 +1010,6 @@ namespace War
         private static int _6M = 6291456;
         protected static IEnumerator DownloadApk_md5(string url, UpdateProgress downloadProgress, string saveName, string suffix, string md5Value, int partIndex, bool isTail)
         {
-            UnityEngine.WWW downloader = null;
             string range = string.Format("bytes={0:D}-{1:D}", partIndex * _6M, (partIndex + 1) * _6M - 1);
             if (isTail)
             {
@@ -1020,7 +1017,7 @@ namespace War
             }
             Dictionary<string, string> dic = new Dictionary<string, string> { { "Range", range } };
 
-            downloader = new UnityEngine.WWW(url, null, dic);
+            UnityEngine.WWW downloader = new UnityEngine.WWW(url, null, dic);
             while (!downloader.isDone && downloader.error == null)
             {
                 yield return new UnityEngine.WaitForSeconds(0.1f);
@@ -1062,8 +1059,7 @@ namespace War
 
         public static IEnumerator DownloadApk(string url, UpdateProgress downloadProgress, string saveName)
         {
-            UnityEngine.WWW downloader = null;
-            downloader = new UnityEngine.WWW(url);
+            UnityEngine.WWW downloader = new UnityEngine.WWW(url);
             while (!downloader.isDone && downloader.error == null)
             {
                 yield return new UnityEngine.WaitForSeconds(0.1f);
@@ -1106,8 +1102,7 @@ namespace War
 
         protected IEnumerator DownloadApk(string url, UpdateProgress downloadProgress)
         {
-            UnityEngine.WWW downloader = null;
-            downloader = new UnityEngine.WWW(url);
+            UnityEngine.WWW downloader = new UnityEngine.WWW(url);
             while (!downloader.isDone && downloader.error == null)
             {
                 yield return new UnityEngine.WaitForSeconds(0.1f);
@@ -1121,7 +1116,7 @@ namespace War
             {
                 if (++this.downloadTryTimes <= MaxTry)
                 {
-                    yield return new UnityEngine.WaitForSeconds(3f);
+                    yield return new UnityEngine.WaitForSeconds(DOWNLOAD_RETRY_INTERVAL);
                     LogError(url + downloader.error);
 
                     yield return DownloadApk(url, downloadProgress);
