@@ -154,8 +154,8 @@ public class ParticleAttackClip : PlayableAsset, ITimelineClipAsset
 
     public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
     {
-        var jPlayable = ScriptPlayable<ParticleAttackBehaviour>.Create(graph, template, 0);
-        ParticleAttackBehaviour behaviour = jPlayable.GetBehaviour();
+        var playable = ScriptPlayable<ParticleAttackBehaviour>.Create(graph, template, 0);
+        ParticleAttackBehaviour behaviour = playable.GetBehaviour();
         
         behaviour.parent = parent;
         behaviour.source = source;
@@ -163,7 +163,7 @@ public class ParticleAttackClip : PlayableAsset, ITimelineClipAsset
         // Each playable gets a fresh drivers list, so behaviours created from one template never
         // share drivers.
         behaviour.drivers = new System.Collections.Generic.List<ParticleSystemDriver>();
-        return jPlayable;
+        return playable;
     }
 }
 
